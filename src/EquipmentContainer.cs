@@ -1,0 +1,14 @@
+using Mars.Core;
+using Mars.Net;
+using MarsDotNet;
+
+/// <summary>
+/// Entries are built by Equipment.CreateEquipment; db may be null.
+/// </summary>
+public class EquipmentContainer : Container
+{
+    public EquipmentContainer(Player domain, Dbase db = null) : base(domain, Equipment.CreateEquipment, db)
+    {
+        
+    }
+}
