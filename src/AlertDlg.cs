@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DG.Tweening;
-using DG.Tweening.Plugins;
 using Mars.Core;
 using UnityEngine;
 using UnityEngine.UI;
@@ -55,7 +54,7 @@ public class AlertDlg : DlgBehaviour
 
     public void SetButtons(TipsType type)
     {
-        if (type == TipsType.Confirm)
+        if (type == TipsType.CONFIRM)
         {
             // Confirm type shows both buttons; any other shows Confirm alone.
             this.activeButtons.Add(this.ConfirmButton);

@@ -63,7 +63,7 @@ public class BonusMgr {
     /// <summary>
     /// 发奖，bonusFrom作为提示信息
     /// </summary>
-    public void DoBonus(Player player, Dbase bonusDb, string bonusFrom) {
+    public void DoBonus(Player player, Dbase bonusDb, string bonusFrom = "") {
         // BeforeBonus is published before the handler runs, so subscribers see the bonus before it
         // is applied.
         if (bonusDb == null) return;

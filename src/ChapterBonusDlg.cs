@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Mars;
 using UnityEngine;
-using UnityEngine.Serialization;
 using UnityEngine.UI;
 
 public class ChapterBonusDlg : DlgBehaviour

@@ -1,6 +1,4 @@
 using Mars.Core;
-using Mars.Net;
-using MarsDotNet;
 
 /// <summary>
 /// Each property reads and writes its own string key in the backing Dbase, so renaming a key stops

@@ -1,6 +1,4 @@
 using Mars.Core;
-using Mars.Net;
-using MarsDotNet;
 
 /// <summary>
 /// Entries are built by Equipment.CreateEquipment; db may be null.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Mars.Core;
-using Mars.Net.Common;
 using UnityEngine;
 
 /// <summary>

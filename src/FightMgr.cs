@@ -552,7 +552,7 @@ public class FightMgr
 
             if ((Utils.JINDUWUQI).Equals(item))
             {
-                var dt = BuffsMgr.Instance.GetKeyByName(Utils.ZHONGDU);
+                var dt = BuffsMgr.Instance.GetKeyByName(SkillName.ZHONGDU);
                 PlayerMgr.Instance.fightData.AddBuff(dt);
                 DropLifeBehaviour.Create("浸毒武器", monster.transform.position, 2f, DropTextType.COMMON);
             }

@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Mars.Core;
 using System.Collections.Generic;
-using Mars.Fight;
 
 /// <summary>
 /// Grid tile holding a monster. State moves UNCOVER -&gt; COVERED (monster shown) -&gt; DESTORY
@@ -155,9 +154,8 @@ public class MonsterBehaviour : StoneBehaviour {
 	{
         HasMask = isIsolate;
 		if (isBoom) {
-			// A non-COMMON box hit while the monster is showing leaves a chest instead of a
-			// tombstone.
-			if(BoxType != BoxType.COMMON && State == StoneState.COVERED)
+			// A showing monster that carries a chest leaves a chest instead of a tombstone.
+			if(BoxType != BoxType.NONE && State == StoneState.COVERED)
             {
                 IsBoxState = true;
             }
@@ -180,7 +178,7 @@ public class MonsterBehaviour : StoneBehaviour {
 			} else if (State == StoneState.COVERED) {
 				State = StoneState.DESTORY;
                 // Hidden monsters never turn into a chest on a normal kill.
-                if (BoxType != BoxType.COMMON && !isHide)
+                if (BoxType != BoxType.NONE && !isHide)
                 {
                     IsBoxState = true;
                 }
@@ -572,7 +570,7 @@ public class MonsterBehaviour : StoneBehaviour {
             {
                 return;
             }
-            if (BoxType != BoxType.COMMON)
+            if (BoxType != BoxType.NONE)
             {
                 GameObject go = new GameObject();
                 go.name = "BoxTipImage";
@@ -668,13 +666,13 @@ public class MonsterBehaviour : StoneBehaviour {
     }
 
     /// <summary>
-    /// Experience is always granted. Equipment drops only for a COMMON box type, because the other
-    /// types pay out through their chest.
+    /// Experience is always granted. Equipment drops only for a monster without a chest, because a
+    /// chest pays out by itself.
     /// </summary>
     public void GenerateMonsterBonus() {
         //经验奖励
         GenerateExpBonus();
-        if(BoxType != BoxType.COMMON) {
+        if(BoxType != BoxType.NONE) {
             return;
         }
         GenerateBaseBonus();

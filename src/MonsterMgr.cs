@@ -1,5 +1,4 @@
 using Mars.Core;
-using Mars.Extention;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Mars.Core;
-using ProGen.GameData;
 
 public class PlayerMgr
 {

@@ -19,6 +19,7 @@ public enum BoneActionType
     SkillB,
     SkillC,
     SkillD,
+    Roar,
 }
 
 /// <summary>

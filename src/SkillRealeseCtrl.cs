@@ -3,7 +3,6 @@ using Mars.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Taurus;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -266,14 +265,14 @@ public class SkillRealeseCtrl : MonoBehaviour
             if (!isEnough)
             {
                 BusyMgr.Instance.ClearBusyState("useskill");
-                DropLifeBehaviour.Create("生命值不足！", SweeperMgr.Instance.ManBehaviour.transform.position, 2,DropTextType.COMMON,it:true);
+                DropLifeBehaviour.Create("生命值不足！", SweeperMgr.Instance.ManBehaviour.transform.position, 2,DropTextType.COMMON,isPlayer:true);
                 return false;
             }
         }
         else
         {
             BusyMgr.Instance.ClearBusyState("useskill");
-            DropLifeBehaviour.Create("魔法值不足！", SweeperMgr.Instance.ManBehaviour.transform.position, 2, DropTextType.COMMON, it: true);
+            DropLifeBehaviour.Create("魔法值不足！", SweeperMgr.Instance.ManBehaviour.transform.position, 2, DropTextType.COMMON, isPlayer: true);
             return false;
         }
 

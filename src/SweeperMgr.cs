@@ -710,7 +710,7 @@ public class SweeperMgr
     public void MagicStone(MPos pos)
     {
         StoneBehaviour stone = MapBehaviour.GetStone(pos);
-        string[] temp = stone.StoneBuff;
+        List<string> temp = stone.StoneBuff;
         foreach (string item in temp)
         {
             ScriptMgr.Invoke(item ,pos);

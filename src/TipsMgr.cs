@@ -1,7 +1,5 @@
 using System;
 using Mars.Core;
-using Mars.Net;
-using MarsDotNet;
 
 
 public class TipsMgr {

@@ -821,7 +821,7 @@ public static class Utils {
     /// This returns the EnumDescriptionAttribute text if the field has one. Otherwise it returns
     /// the enum member's name.
     /// </summary>
-    public static string GetDescription(System.Enum value)
+    public static string GetDescription(this System.Enum value)
     {
         if (value == null)
         {

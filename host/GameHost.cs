@@ -1,0 +1,158 @@
+// The host plays Unity's part: it builds the start scene the way the game's Loading scene holds it,
+// runs frames, and plays the player's finger on the objects of the scene.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+public class GameHost
+{
+    public const float CommandSeconds = 2f;
+    public Text ProgText;
+    public Camera SceneCamera;
+
+    /// <summary>Builds the start scene and runs frames until loading ends (at most 20 s of game time).</summary>
+    public static GameHost Start(string dataDir, string package = null)
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = dataDir;
+        Application.dataPath = package ?? Path.Combine(AppContext.BaseDirectory, "game.apk");
+        Application.streamingAssetsPath = Application.dataPath + "!/assets";
+
+        var host = new GameHost();
+        host.SceneCamera = NewCamera("SceneCamera");
+        host.SceneCamera.gameObject.AddComponent<CameraControllerBehaviour>();
+        var loading = new GameObject("Loading");
+        host.ProgText = new GameObject("ProgText").AddComponent<Text>();
+        host.ProgText.transform.SetParent(loading.transform, false);
+
+        var root = new GameObject("GameRoot").AddComponent<GameRoot>();
+        root.SceneCamera = host.SceneCamera;
+        root.UIButtomCanvas = NewCanvas("UIButtomCanvas");
+        root.UILowestCanvas = NewCanvas("UILowestCanvas");
+        root.UICanvas = NewCanvas("UICanvas");
+        root.UITopCanvas = NewCanvas("UITopCanvas");
+        SetField(root, "ProgText", host.ProgText);
+        SetField(root, "Loading", loading.transform);
+
+        for (int i = 0; i < 600 && host.ProgText.text != "100%"; i++)
+            EngineLoop.RunFrame();
+        return host;
+    }
+
+    static Camera NewCamera(string name)
+    {
+        var camera = new GameObject(name).AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -10);
+        return camera;
+    }
+
+    static Canvas NewCanvas(string name)
+    {
+        var canvas = new GameObject(name).AddComponent<Canvas>();
+        canvas.worldCamera = NewCamera(name + "Camera");
+        return canvas;
+    }
+
+    static void SetField(object target, string name, object value)
+    {
+        target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
+    }
+
+    public void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += EngineLoop.FrameSeconds)
+            EngineLoop.RunFrame();
+    }
+
+    /// <summary>The active object at a scene path such as "UICanvas/MainDlg/BattleButton"; "(Clone)" may be left out.</summary>
+    public static GameObject Find(string path)
+    {
+        IEnumerable<Transform> level = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+            .Select(go => go.transform);
+        Transform found = null;
+        foreach (var part in path.Split('/'))
+        {
+            found = level.FirstOrDefault(t => t.gameObject.activeInHierarchy && (t.name == part || t.name == part + "(Clone)"));
+            if (found == null)
+                return null;
+            level = found.Cast<Transform>();
+        }
+        return found.gameObject;
+    }
+
+    public void Click(GameObject go, Vector2 position = default(Vector2))
+    {
+        var data = new PointerEventData(null) { position = position };
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    public void Hold(GameObject go, Vector2 position = default(Vector2))
+    {
+        var data = new PointerEventData(null) { position = position };
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
+        Run(1f);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
+        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile.</summary>
+    public GameObject TileTarget(int x, int y, out Vector2 screen)
+    {
+        var map = SweeperMgr.Instance.MapBehaviour;
+        screen = SceneCamera.WorldToScreenPoint(PosUtils.GetCenterPos(MPos.B(x, y)));
+        var stone = map.GetStone(MPos.B(x, y));
+        return stone != null && stone.gameObject.activeInHierarchy ? stone.gameObject : map.gameObject;
+    }
+
+    public bool Command(string line, TextWriter output)
+    {
+        var words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0)
+            return true;
+        Vector2 screen;
+        switch (words[0])
+        {
+            case "quit":
+                return false;
+            case "show":
+                output.Write(ScreenPrinter.Print());
+                return true;
+            case "wait":
+                Run(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture));
+                break;
+            case "click":
+            case "hold":
+                var go = Find(words[1]);
+                if (go == null)
+                {
+                    output.WriteLine("no active object at " + words[1]);
+                    return true;
+                }
+                if (words[0] == "click") Click(go); else Hold(go);
+                break;
+            case "tile":
+            case "holdtile":
+                if (SweeperMgr.Instance.MapBehaviour == null)
+                {
+                    output.WriteLine("no board");
+                    return true;
+                }
+                var target = TileTarget(int.Parse(words[1]), int.Parse(words[2]), out screen);
+                if (words[0] == "tile") Click(target, screen); else Hold(target, screen);
+                break;
+            default:
+                output.WriteLine("commands: click PATH, hold PATH, tile X Y, holdtile X Y, wait SECONDS, show, quit");
+                return true;
+        }
+        Run(CommandSeconds);
+        output.Write(ScreenPrinter.Print());
+        return true;
+    }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>A game started through the host on a fresh save folder, driven by the host's commands.</summary>
+public class Play
+{
+    public GameHost Host;
+    public string Data;
+    public StringWriter Output = new StringWriter();
+
+    public Play(string data = null)
+    {
+        Data = data ?? Path.Combine(Path.GetTempPath(), "sweeper-test-" + Guid.NewGuid().ToString("N"));
+        Host = GameHost.Start(Data);
+    }
+
+    public string Do(string command)
+    {
+        Output.GetStringBuilder().Clear();
+        Host.Command(command, Output);
+        return Output.ToString();
+    }
+
+    public T Dlg<T>() where T : DlgBehaviour
+    {
+        return (T)DlgMgr.Instance.GetDialog(typeof(T).Name);
+    }
+
+    public void NoErrors()
+    {
+        Assert.True(EngineLoop.Errors.Count == 0, string.Join("\n", EngineLoop.Errors));
+    }
+}
