@@ -93,13 +93,23 @@ public class GameHost
         ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
     }
 
+    /// <summary>A long press; the release clicks only when no dialog opened over the object meanwhile.</summary>
     public void Hold(GameObject go, Vector2 position = default(Vector2))
     {
         var data = new PointerEventData(null) { position = position };
+        string dialogs = OpenDialogs();
         ExecuteEvents.Execute(go, data, ExecuteEvents.pointerDownHandler);
         Run(1f);
         ExecuteEvents.Execute(go, data, ExecuteEvents.pointerUpHandler);
-        ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+        if (OpenDialogs() == dialogs)
+            ExecuteEvents.Execute(go, data, ExecuteEvents.pointerClickHandler);
+    }
+
+    static string OpenDialogs()
+    {
+        return string.Join(",", UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
+            .Where(root => root.GetComponent<Canvas>() != null)
+            .SelectMany(root => root.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
     }
 
     /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile.</summary>

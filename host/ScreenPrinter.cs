@@ -66,20 +66,21 @@ public static class ScreenPrinter
         if (SweeperMgr.Instance.ManPosition.x == x && SweeperMgr.Instance.ManPosition.y == y)
             return " @";
         var stone = map.GetStone(MPos.B(x, y));
-        if (stone == null || stone.State == StoneState.DESTORY)
+        if (stone == null)
             return " .";
         if (stone.State == StoneState.UNCOVER)
             return stone.isSign ? "!!" : "##";
+        var tip = stone.GetComponentsInChildren<TextMesh>().FirstOrDefault(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text));
+        if (tip != null)
+            return tip.text.PadLeft(2);
+        if (stone.State == StoneState.DESTORY)
+            return " .";
         if (stone is MonsterBehaviour)
             return ((MonsterBehaviour)stone).Grade == Grade.BOSS ? " B" : " M";
         if (stone is ItemBehaviour) return " i";
         if (stone is ExitBehaviour) return " E";
         if (stone is ShopBehaviour) return " S";
-        if (stone is CommonBehaviour)
-        {
-            var tip = stone.GetComponentsInChildren<TextMesh>().FirstOrDefault(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text));
-            return tip == null ? " ." : tip.text.PadLeft(2);
-        }
+        if (stone is CommonBehaviour) return " .";
         return " W";
     }
 }
