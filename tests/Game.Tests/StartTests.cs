@@ -4,15 +4,56 @@ using Xunit;
 
 public class StartTests
 {
+    static readonly string SecondStartData = Path.Combine(Path.GetTempPath(), "sweeper-test-second-start");
+
     [Fact] public void LoadsToTheMainScreen() { Isolated.Run(GetType(), nameof(LoadsToTheMainScreenBody)); }
     static void LoadsToTheMainScreenBody()
     {
         var play = new Play();
         play.NoErrors();
         Assert.Equal("100%", play.Host.ProgText.text);
+        Assert.Null(GameHost.Find("Loading"));
         string screen = ScreenPrinter.Print();
         Assert.Contains("Top/LevelText: lv.1", screen);
         Assert.Contains("Top/CoinText: 0", screen);
+        Assert.Contains("Top/DiamondText: 0", screen);
+    }
+
+    [Fact] public void LockedButtonShowsItsTipThatCloses() { Isolated.Run(GetType(), nameof(LockedButtonShowsItsTipThatClosesBody)); }
+    static void LockedButtonShowsItsTipThatClosesBody()
+    {
+        var play = new Play();
+        Assert.Contains("BgImage/ContentText: 功能未开启", play.Do("click UICanvas/MainDlg/Bottom/RankButton"));
+        Assert.DoesNotContain("AlertDlg", play.Do("click UITopCanvas/AlertDlg/BgImage/ConfirmButton"));
         play.NoErrors();
+    }
+
+    [Fact] public void SecondStartFindsWhatTheFirstSaved()
+    {
+        if (Directory.Exists(SecondStartData))
+            Directory.Delete(SecondStartData, true);
+        Isolated.Run(GetType(), nameof(FirstStartBody));
+        Isolated.Run(GetType(), nameof(SecondStartBody));
+    }
+    static void FirstStartBody()
+    {
+        var play = new Play(SecondStartData);
+        PlayerMgr.Instance.UseCoinOut(-75);
+        play.Do("wait 0.1");
+    }
+    static void SecondStartBody()
+    {
+        var play = new Play(SecondStartData);
+        Assert.Equal(75, Player.Curr.Profile.Money);
+        Assert.Contains("Top/CoinText: 75", ScreenPrinter.Print());
+    }
+
+    [Fact] public void UnwritableSaveFolderStopsTheLoading() { Isolated.Run(GetType(), nameof(UnwritableSaveFolderStopsTheLoadingBody)); }
+    static void UnwritableSaveFolderStopsTheLoadingBody()
+    {
+        string file = Path.GetTempFileName();
+        var play = new Play(Path.Combine(file, "save"));
+        Assert.Equal("存档测试失败（请确认存储权限并检查存储空间）！", play.Host.ProgText.text);
+        Assert.Null(DlgMgr.Instance.GetDialog("MainDlg"));
     }
 }
