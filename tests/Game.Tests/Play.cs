@@ -23,6 +23,14 @@ public class Play
         return Output.ToString();
     }
 
+    /// <summary>From the main screen into a chapter level (the level group's button); returns the printed screen.</summary>
+    public string StartRun(string group = "Level1")
+    {
+        Do("click UICanvas/MainDlg/Bottom/BattleButton");
+        Do("click UICanvas/ChapterDlg/Enter");
+        return Do("click UICanvas/ChapterLevelDlg/LevelListPanel/" + group);
+    }
+
     public T Dlg<T>() where T : DlgBehaviour
     {
         return (T)DlgMgr.Instance.GetDialog(typeof(T).Name);
