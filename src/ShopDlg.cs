@@ -136,6 +136,7 @@ public class ShopDlg : DlgBehaviour {
             }
             var bonusDb = new Dbase(new object[] { "type", "money", "num", sellCoin });
             BonusMgr.Instance.DoBonus(Player.Curr, bonusDb, string.Empty);
+            RefreshMoney();
             var msg = string.Format("卖出{0}件白装，{1}件蓝装，获得金币{2}个。", whiteCount, blueCount, sellCoin);
             Debug.Log(msg);
             TipsMgr.Instance.ShowSmallTip(msg);
