@@ -66,8 +66,18 @@ public class GameHost
     public void Run(float seconds)
     {
         for (float t = 0; t < seconds; t += EngineLoop.FrameSeconds)
+        {
             EngineLoop.RunFrame();
+            foreach (var text in new[] { "UICanvas", "UITopCanvas" }.Select(Find).Where(c => c != null)
+                .SelectMany(c => c.transform.Cast<Transform>()).Select(t => t.GetComponent<GalsavikRichText>()))
+                if (text != null && !string.IsNullOrEmpty(text.text) && FloatingSeen.Add(text))
+                    Floating.Add(System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", ""));
+        }
     }
+
+    /// <summary>The floating texts (damage numbers, MISS, skill names, tips) that showed since the last screen print.</summary>
+    public static readonly List<string> Floating = new List<string>();
+    static readonly HashSet<GalsavikRichText> FloatingSeen = new HashSet<GalsavikRichText>();
 
     /// <summary>The active object at a scene path such as "UICanvas/MainDlg/BattleButton"; "(Clone)" may be left out.</summary>
     public static GameObject Find(string path)

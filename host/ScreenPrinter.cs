@@ -21,6 +21,9 @@ public static class ScreenPrinter
                     sb.AppendLine("[" + canvas.name + "/" + dlg.name + "]");
                     PrintTree(dlg, "", sb);
                 }
+        if (GameHost.Floating.Count > 0)
+            sb.AppendLine("floating: " + string.Join(" | ", GameHost.Floating));
+        GameHost.Floating.Clear();
         var map = SweeperMgr.Instance == null ? null : SweeperMgr.Instance.MapBehaviour;
         if (map != null && map.Stones != null)
             PrintBoard(map, sb);

@@ -1,0 +1,99 @@
+using System.Linq;
+using Mars.Core;
+using UnityEngine;
+using Xunit;
+
+public class FightTests
+{
+    const string Skill1 = "click UIButtomCanvas/MenuDlg/SkillPanel/Skill1/SpriteImage";
+
+    // A shown monster the hero is placed beside (through the game's own ChangePlayerPosition), then tapped.
+    static MonsterBehaviour Fight(Play play, System.Func<MonsterBehaviour, int> order)
+    {
+        RandomEx.Instance = new RandomEx(7);
+        var map = SweeperMgr.Instance.MapBehaviour;
+        var m = map.Stones.Cast<StoneBehaviour>().OfType<MonsterBehaviour>().OrderBy(order)
+            .First(s => s.Pos.Neighbors().Any(p => map.IsValidPosition(p) && map.GetStone(p) is CommonBehaviour));
+        SweeperMgr.Instance.ManBehaviour.ChangePlayerPosition(m.Pos.Neighbors().First(p => map.IsValidPosition(p) && map.GetStone(p) is CommonBehaviour), GDirection.UP);
+        SweeperMgr.Instance.CoverStone(m);
+        string tap = "tile " + m.Pos.x + " " + m.Pos.y;
+        if (m.HasMask) play.Do(tap);
+        Assert.Contains("floating:", play.Do(tap));
+        return m;
+    }
+
+    static void WaitEnd(Play play)
+    {
+        for (int i = 0; i < 60 && BusyMgr.Instance.CheckBusyState("fight"); i++) play.Do("wait 2");
+        Assert.False(BusyMgr.Instance.CheckBusyState("fight"));
+    }
+
+    [Fact] public void AWinClearsTheMonsterAndPaysExperience() { Isolated.Run(GetType(), nameof(WinBody)); }
+    static void WinBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var m = Fight(play, s => s.FightData.max_life);
+        WaitEnd(play);
+        Assert.Equal(StoneState.DESTORY, m.State);
+        Assert.True(Player.Curr.ChapterData.Exp > 0);
+        play.NoErrors();
+    }
+
+    [Fact] public void ALossOpensTheSettlement() { Isolated.Run(GetType(), nameof(LossBody)); }
+    static void LossBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var me = PlayerMgr.Instance.fightData;
+        me.DoDamage(me.life - 1);
+        Assert.True(GameHost.Find("UILowestCanvas/LowBloodWarningDlg/LowBlood/LowBloodMask") != null);
+        var m = Fight(play, s => -s.FightData.attack);
+        WaitEnd(play);
+        Assert.Equal(0, me.life);
+        Assert.NotNull(play.Dlg<LiquidationDlg>());
+        play.NoErrors();
+    }
+
+    [Fact] public void FleeLeavesTheMonsterAtFullLife() { Isolated.Run(GetType(), nameof(FleeBody)); }
+    static void FleeBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var m = Fight(play, s => -s.FightData.max_life);
+        Assert.True(m.FightData.life < m.FightData.max_life);
+        play.Do("click UIButtomCanvas/MenuDlg/FleeButton");
+        WaitEnd(play);
+        Assert.Equal(StoneState.COVERED, m.State);
+        Assert.Equal(m.FightData.max_life, m.FightData.life);
+        Assert.Null(GameHost.Find("UIButtomCanvas/MenuDlg/FleeButton"));
+        play.NoErrors();
+    }
+
+    [Fact] public void ASkillTakesItsCostThenCools() { Isolated.Run(GetType(), nameof(SkillBody)); }
+    static void SkillBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var me = PlayerMgr.Instance.fightData;
+        var m = Fight(play, s => -s.FightData.max_life);
+        int mana = me.mana;
+        play.Do(Skill1);
+        Assert.Equal(mana - 20, me.mana);
+        Assert.Contains("冷却中！", play.Do(Skill1));
+        Assert.Equal(mana - 20, me.mana);
+        play.NoErrors();
+    }
+
+    [Fact] public void APoisonedWeaponPoisonsTheHero() { Isolated.Run(GetType(), nameof(PoisonBody)); }
+    static void PoisonBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var m = Fight(play, s => s.FightData.buffs.ContainsKey(Utils.JINDUWUQI) ? 0 : 1);
+        Assert.True(m.FightData.buffs.ContainsKey(Utils.JINDUWUQI));
+        for (int i = 0; i < 5 && !PlayerMgr.Instance.fightData.buffs.ContainsKey("30015"); i++) play.Do("wait 1");
+        Assert.True(PlayerMgr.Instance.fightData.buffs.ContainsKey("30015"));
+        play.NoErrors();
+    }
+}
