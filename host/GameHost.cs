@@ -128,6 +128,10 @@ public class GameHost
         var map = SweeperMgr.Instance.MapBehaviour;
         screen = SceneCamera.WorldToScreenPoint(PosUtils.GetCenterPos(MPos.B(x, y)));
         var stone = map.GetStone(MPos.B(x, y));
+        // A shown monster's figure stands in front of its tile once it has its collider.
+        var figure = stone is MonsterBehaviour && stone.State == StoneState.COVERED ? ((MonsterBehaviour)stone).ShowMonster : null;
+        if (figure != null && figure.activeInHierarchy && figure.GetComponent<BoxCollider2D>() != null)
+            return figure;
         return stone != null && stone.gameObject.activeInHierarchy ? stone.gameObject : map.gameObject;
     }
 

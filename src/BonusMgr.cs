@@ -216,14 +216,15 @@ public class BonusMgr {
         public override void DoBonus(Player player, Dbase db, string bonusFrom) {
             int score = db.QueryInt("num");
             // At the total exp of the max level nothing is added; the loop levels up until exp to
-            // next level is positive again, so one large grant can pass several levels.
+            // next level is positive again or the top level is reached, so one large grant can pass
+            // several levels.
             var currlevelTotalExp = Player.Curr.ChapterData.Exp;
             if (PlayerMgr.Instance.GetTotalExpToLevel(PlayerMgr.MAX_LEVEL) == currlevelTotalExp) {
                 return;
             }
             Player.Curr.ChapterData.Exp += score;
             var expToNextLevel = PlayerMgr.Instance.GetExpToNextLevel();
-            while (expToNextLevel <= 0) {
+            while (expToNextLevel <= 0 && Player.Curr.ChapterData.Level < PlayerMgr.MAX_LEVEL) {
                 PlayerMgr.Instance.LevelUp();
                 expToNextLevel = PlayerMgr.Instance.GetExpToNextLevel();
             }

@@ -799,7 +799,7 @@ public class FightMgr
         phaceDamage = 0;
 
         int hitrate = attacker.hitrate + attacker.ext_hitrate + attacker.bonusAttr["hitrate"]; //计算命中
-        int dodge = defender.dodge + defender.ext_dodge + defender.bonusAttr["dodge"]; //计算闪避
+        int dodge = defender.GetCurrentAttribute("dodge") + defender.ext_dodge + defender.bonusAttr["dodge"]; //计算闪避
         int realHitRate = GetRealHitRate(hitrate, dodge);
         int hitResult = RandomEx.Instance.Next(0, 100);
         // Next(0, 100) gives 0..99 and the test is inclusive, so a real hit rate of 30 lands on 31

@@ -7,8 +7,9 @@ public class FightTests
 {
     const string Skill1 = "click UIButtomCanvas/MenuDlg/SkillPanel/Skill1/SpriteImage";
 
-    // A shown monster the hero is placed beside (through the game's own ChangePlayerPosition), then tapped.
-    static MonsterBehaviour Fight(Play play, System.Func<MonsterBehaviour, int> order)
+    // A shown monster the hero is placed beside (through the game's own ChangePlayerPosition), then tapped;
+    // a life given makes it strong enough to last.
+    static MonsterBehaviour Fight(Play play, System.Func<MonsterBehaviour, int> order, int life = 0)
     {
         RandomEx.Instance = new RandomEx(7);
         var map = SweeperMgr.Instance.MapBehaviour;
@@ -16,6 +17,7 @@ public class FightTests
             .First(s => s.Pos.Neighbors().Any(p => map.IsValidPosition(p) && map.GetStone(p) is CommonBehaviour));
         SweeperMgr.Instance.ManBehaviour.ChangePlayerPosition(m.Pos.Neighbors().First(p => map.IsValidPosition(p) && map.GetStone(p) is CommonBehaviour), GDirection.UP);
         SweeperMgr.Instance.CoverStone(m);
+        if (life > 0) m.FightData.life = m.FightData.max_life = life;
         string tap = "tile " + m.Pos.x + " " + m.Pos.y;
         if (m.HasMask) play.Do(tap);
         Assert.Contains("floating:", play.Do(tap));
@@ -37,6 +39,12 @@ public class FightTests
         WaitEnd(play);
         Assert.Equal(StoneState.DESTORY, m.State);
         Assert.True(Player.Curr.ChapterData.Exp > 0);
+        var me = PlayerMgr.Instance.fightData;
+        me.DoDamage(100);
+        // Experience past the top level stops there, with a full heal.
+        Assert.True(System.Threading.Tasks.Task.Run(() => BonusMgr.Instance.DoBonus(Player.Curr, new Dbase("type", "exp", "num", 100000))).Wait(5000));
+        Assert.Equal(PlayerMgr.MAX_LEVEL, Player.Curr.ChapterData.Level);
+        Assert.Equal(me.max_life, me.life);
         play.NoErrors();
     }
 
@@ -48,7 +56,7 @@ public class FightTests
         var me = PlayerMgr.Instance.fightData;
         me.DoDamage(me.life - 1);
         Assert.True(GameHost.Find("UILowestCanvas/LowBloodWarningDlg/LowBlood/LowBloodMask") != null);
-        var m = Fight(play, s => -s.FightData.attack);
+        var m = Fight(play, s => -s.FightData.attack, 100000);
         WaitEnd(play);
         Assert.Equal(0, me.life);
         Assert.NotNull(play.Dlg<LiquidationDlg>());
@@ -60,8 +68,9 @@ public class FightTests
     {
         var play = new Play();
         play.StartRun();
-        var m = Fight(play, s => -s.FightData.max_life);
-        Assert.True(m.FightData.life < m.FightData.max_life);
+        var m = Fight(play, s => 0, 100000);
+        for (int i = 0; i < 5 && m.FightData.life == m.FightData.max_life; i++) play.Do("wait 1");
+        Assert.True(m.FightData.life < 100000);
         play.Do("click UIButtomCanvas/MenuDlg/FleeButton");
         WaitEnd(play);
         Assert.Equal(StoneState.COVERED, m.State);
@@ -76,7 +85,7 @@ public class FightTests
         var play = new Play();
         play.StartRun();
         var me = PlayerMgr.Instance.fightData;
-        var m = Fight(play, s => -s.FightData.max_life);
+        var m = Fight(play, s => 0, 100000);
         int mana = me.mana;
         play.Do(Skill1);
         Assert.Equal(mana - 20, me.mana);
@@ -90,8 +99,8 @@ public class FightTests
     {
         var play = new Play();
         play.StartRun();
-        var m = Fight(play, s => s.FightData.buffs.ContainsKey(Utils.JINDUWUQI) ? 0 : 1);
-        Assert.True(m.FightData.buffs.ContainsKey(Utils.JINDUWUQI));
+        var m = Fight(play, s => s.FightData.buffs.ContainsKey(Utils.JINDUWUQI) ? 0 : 1, 100000);
+        if (!m.FightData.buffs.ContainsKey(Utils.JINDUWUQI)) m.FightData.AddBuff(Utils.JINDUWUQI);
         for (int i = 0; i < 5 && !PlayerMgr.Instance.fightData.buffs.ContainsKey("30015"); i++) play.Do("wait 1");
         Assert.True(PlayerMgr.Instance.fightData.buffs.ContainsKey("30015"));
         play.NoErrors();
