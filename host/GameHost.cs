@@ -117,8 +117,23 @@ public class GameHost
     {
         var map = SweeperMgr.Instance.MapBehaviour;
         screen = SceneCamera.WorldToScreenPoint(PosUtils.GetCenterPos(MPos.B(x, y)));
+        var target = RangeTarget(x, y);
+        if (target != null)
+            return target;
         var stone = map.GetStone(MPos.B(x, y));
-        return stone != null && stone.gameObject.activeInHierarchy ? stone.gameObject : map.gameObject;
+        // A cleared stone shrinks its collider to nothing, so the finger reaches the board under it.
+        return stone != null && stone.gameObject.activeInHierarchy && stone.GetComponent<BoxCollider2D>().size != Vector2.zero ? stone.gameObject : map.gameObject;
+    }
+
+    /// <summary>The tappable icon of an item's target range over tile (x, y), drawn above the tile, or null.</summary>
+    public static GameObject RangeTarget(int x, int y)
+    {
+        var menu = Find("ItemsMenu");
+        if (menu != null)
+            foreach (Transform t in menu.transform)
+                if (t.childCount > 0 && Vector2.Distance(t.position, PosUtils.GetTopPos(MPos.B(x, y))) < 0.01f)
+                    return t.GetChild(0).gameObject;
+        return null;
     }
 
     public bool Command(string line, TextWriter output)

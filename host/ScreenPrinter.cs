@@ -44,7 +44,7 @@ public static class ScreenPrinter
         }
     }
 
-    /// <summary>Two characters a tile, top row first: ## hidden, !! marked, digits around ground, M monster (B boss), i item, E exit, S shop, W wall, @ the hero.</summary>
+    /// <summary>Two characters a tile, top row first: ## hidden, !! marked, digits around ground, +x a target of the item being used, M monster (B boss), i item, E exit, S shop, W wall, @ the hero.</summary>
     static void PrintBoard(MapBehaviour map, StringBuilder sb)
     {
         sb.AppendLine("board " + map.name + " " + map.Width + "x" + map.Height + ", hero at " + SweeperMgr.Instance.ManPosition.x + "," + SweeperMgr.Instance.ManPosition.y);
@@ -52,7 +52,7 @@ public static class ScreenPrinter
         {
             sb.Append(y.ToString().PadLeft(2)).Append(' ');
             for (int x = 0; x < map.Width; x++)
-                sb.Append(Cell(map, x, y));
+                sb.Append(GameHost.RangeTarget(x, y) != null ? "+" + Cell(map, x, y)[1] : Cell(map, x, y));
             sb.AppendLine();
         }
         sb.Append("   ");

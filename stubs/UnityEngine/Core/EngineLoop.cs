@@ -126,7 +126,7 @@ namespace UnityEngine
             catch (TargetInvocationException ex) { Report(ex.InnerException); }
         }
 
-        private static void Report(Exception ex)
+        internal static void Report(Exception ex)
         {
             Console.Error.WriteLine(ex.ToString());
             Errors.Add(ex);

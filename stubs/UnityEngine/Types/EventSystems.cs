@@ -55,7 +55,9 @@ namespace UnityEngine.EventSystems
             foreach (var c in target.GetComponents<Component>())
             {
                 if (!(c is T handler) || (c is Behaviour b && !b.isActiveAndEnabled)) continue;
-                functor(handler, eventData);
+                // As in Unity, a handler's exception is logged and the event goes on.
+                try { functor(handler, eventData); }
+                catch (System.Exception ex) { EngineLoop.Report(ex); }
                 called = true;
             }
             return called;
