@@ -112,13 +112,14 @@ public class GameHost
             .SelectMany(root => root.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
     }
 
-    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile.</summary>
+    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile (its collider shrunk to nothing).</summary>
     public GameObject TileTarget(int x, int y, out Vector2 screen)
     {
         var map = SweeperMgr.Instance.MapBehaviour;
         screen = SceneCamera.WorldToScreenPoint(PosUtils.GetCenterPos(MPos.B(x, y)));
         var stone = map.GetStone(MPos.B(x, y));
-        return stone != null && stone.gameObject.activeInHierarchy ? stone.gameObject : map.gameObject;
+        var box = stone == null ? null : stone.GetComponent<BoxCollider2D>();
+        return box != null && stone.gameObject.activeInHierarchy && box.size != Vector2.zero ? stone.gameObject : map.gameObject;
     }
 
     public bool Command(string line, TextWriter output)

@@ -31,7 +31,7 @@ public static class ScreenPrinter
     {
         foreach (Transform child in t)
         {
-            if (!child.gameObject.activeSelf)
+            if (!child.gameObject.activeSelf || child.localScale.x == 0 || child.localScale.y == 0)
                 continue;
             string p = path + child.name;
             var button = child.GetComponent<Button>();
@@ -44,7 +44,7 @@ public static class ScreenPrinter
         }
     }
 
-    /// <summary>Two characters a tile, top row first: ## hidden, !! marked, digits around ground, M monster (B boss), i item, E exit, S shop, W wall, @ the hero.</summary>
+    /// <summary>Two characters a tile, top row first: ## hidden, !! marked, digits around ground, M monster (B boss), i item (or a dead monster's chest), E exit, S shop, W wall, @ the hero.</summary>
     static void PrintBoard(MapBehaviour map, StringBuilder sb)
     {
         sb.AppendLine("board " + map.name + " " + map.Width + "x" + map.Height + ", hero at " + SweeperMgr.Instance.ManPosition.x + "," + SweeperMgr.Instance.ManPosition.y);
@@ -69,12 +69,12 @@ public static class ScreenPrinter
         if (stone == null)
             return " .";
         if (stone.State == StoneState.UNCOVER)
-            return stone.isSign ? "!!" : "##";
+            return stone.isSign ? "!!" : stone is WallBehaviour ? " W" : "##";
         var tip = stone.GetComponentsInChildren<TextMesh>().FirstOrDefault(t => t.gameObject.activeInHierarchy && !string.IsNullOrEmpty(t.text));
         if (tip != null)
             return tip.text.PadLeft(2);
         if (stone.State == StoneState.DESTORY)
-            return " .";
+            return stone is ExitBehaviour ? " E" : stone is MonsterBehaviour && ((MonsterBehaviour)stone).IsBoxState ? " i" : " .";
         if (stone is MonsterBehaviour)
             return ((MonsterBehaviour)stone).Grade == Grade.BOSS ? " B" : " M";
         if (stone is ItemBehaviour) return " i";

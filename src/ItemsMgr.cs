@@ -265,9 +265,9 @@ public class MapInfoMgr
             hasPcEgg = true;
         }
         // Seeded with x for both coordinates so the loop runs at least once for typical widths; it
-        // repeats until the egg lands within distance 1 of the start tile.
+        // repeats until the egg lands next to the start tile.
         MPos eggPos = new MPos(birthPos.x, birthPos.x);
-        while (eggPos.DistanceEx(birthPos) > 1)
+        while (eggPos.DistanceEx(birthPos) != 1)
         {
             var x = levelInfo.Rand.Next(birthPos.x - 2, birthPos.x + 3);
             var y = levelInfo.Rand.Next(birthPos.y, birthPos.y + 3);
