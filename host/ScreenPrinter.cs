@@ -19,6 +19,9 @@ public static class ScreenPrinter
                 if (dlg.gameObject.activeInHierarchy)
                 {
                     sb.AppendLine("[" + canvas.name + "/" + dlg.name + "]");
+                    var own = dlg.GetComponent<Text>();
+                    if (own != null && own.enabled && !string.IsNullOrEmpty(own.text))
+                        sb.AppendLine("  " + own.text.Replace("\n", " / "));
                     PrintTree(dlg, "", sb);
                 }
         var map = SweeperMgr.Instance == null ? null : SweeperMgr.Instance.MapBehaviour;
