@@ -122,7 +122,7 @@ public class GameHost
             .SelectMany(root => root.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
     }
 
-    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile.</summary>
+    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile (its collider shrunk to nothing).</summary>
     public GameObject TileTarget(int x, int y, out Vector2 screen)
     {
         var map = SweeperMgr.Instance.MapBehaviour;
