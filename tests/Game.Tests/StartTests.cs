@@ -39,12 +39,21 @@ public class StartTests
     {
         var play = new Play(SecondStartData);
         PlayerMgr.Instance.UseCoinOut(-75);
+        PlayerMgr.Instance.DoBonusOut("10008", 2);
+        PlayerMgr.Instance.DoBonusOut("10009", 1);
+        PlayerMgr.Instance.GetCurPartner().Exp = 123;
+        play.Do("wait 0.1");
+        PlayerMgr.Instance.UseItem(PlayerMgr.Instance.FindPropByClassId("10009").QueryString("position"));
         play.Do("wait 0.1");
     }
     static void SecondStartBody()
     {
         var play = new Play(SecondStartData);
         Assert.Equal(75, Player.Curr.Profile.Money);
+        Assert.IsType<int>(PlayerMgr.Instance.FindPropByClassId("10008")["amount"]);
+        Assert.Equal(2, PlayerMgr.Instance.GetItemCount("10008"));
+        Assert.Null(PlayerMgr.Instance.FindPropByClassId("10009"));
+        Assert.Equal(123, PlayerMgr.Instance.GetCurPartner().Exp);
         Assert.Contains("Top/CoinText: 75", ScreenPrinter.Print());
     }
 
