@@ -66,8 +66,18 @@ public class GameHost
     public void Run(float seconds)
     {
         for (float t = 0; t < seconds; t += EngineLoop.FrameSeconds)
+        {
             EngineLoop.RunFrame();
+            foreach (var text in new[] { "UICanvas", "UITopCanvas" }.Select(Find).Where(c => c != null)
+                .SelectMany(c => c.transform.Cast<Transform>()).Select(t => t.GetComponent<GalsavikRichText>()))
+                if (text != null && !string.IsNullOrEmpty(text.text) && FloatingSeen.Add(text))
+                    Floating.Add(System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", ""));
+        }
     }
+
+    /// <summary>The floating texts (damage numbers, MISS, skill names, tips) that showed since the last screen print.</summary>
+    public static readonly List<string> Floating = new List<string>();
+    static readonly HashSet<GalsavikRichText> FloatingSeen = new HashSet<GalsavikRichText>();
 
     /// <summary>The active object at a scene path such as "UICanvas/MainDlg/BattleButton"; "(Clone)" may be left out.</summary>
     public static GameObject Find(string path)
@@ -112,13 +122,32 @@ public class GameHost
             .SelectMany(root => root.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name)));
     }
 
-    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile.</summary>
+    /// <summary>What a finger on map tile (x, y) touches: the tile's own object, or the board under a cleared tile (its collider shrunk to nothing).</summary>
     public GameObject TileTarget(int x, int y, out Vector2 screen)
     {
         var map = SweeperMgr.Instance.MapBehaviour;
         screen = SceneCamera.WorldToScreenPoint(PosUtils.GetCenterPos(MPos.B(x, y)));
+        var target = RangeTarget(x, y);
+        if (target != null)
+            return target;
         var stone = map.GetStone(MPos.B(x, y));
-        return stone != null && stone.gameObject.activeInHierarchy ? stone.gameObject : map.gameObject;
+        // A shown monster's figure stands in front of its tile once it has its collider.
+        var figure = stone is MonsterBehaviour && stone.State == StoneState.COVERED ? ((MonsterBehaviour)stone).ShowMonster : null;
+        if (figure != null && figure.activeInHierarchy && figure.GetComponent<BoxCollider2D>() != null)
+            return figure;
+        // A cleared stone shrinks its collider to nothing, so the finger reaches the board under it.
+        return stone != null && stone.gameObject.activeInHierarchy && stone.GetComponent<BoxCollider2D>().size != Vector2.zero ? stone.gameObject : map.gameObject;
+    }
+
+    /// <summary>The tappable icon of an item's target range over tile (x, y), drawn above the tile, or null.</summary>
+    public static GameObject RangeTarget(int x, int y)
+    {
+        var menu = Find("ItemsMenu");
+        if (menu != null)
+            foreach (Transform t in menu.transform)
+                if (t.childCount > 0 && Vector2.Distance(t.position, PosUtils.GetTopPos(MPos.B(x, y))) < 0.01f)
+                    return t.GetChild(0).gameObject;
+        return null;
     }
 
     public bool Command(string line, TextWriter output)
