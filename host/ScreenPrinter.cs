@@ -19,9 +19,6 @@ public static class ScreenPrinter
                 if (dlg.gameObject.activeInHierarchy)
                 {
                     sb.AppendLine("[" + canvas.name + "/" + dlg.name + "]");
-                    var own = dlg.GetComponent<Text>();
-                    if (own != null && own.enabled && !string.IsNullOrEmpty(own.text))
-                        sb.AppendLine("  " + own.text.Replace("\n", " / "));
                     PrintTree(dlg, "", sb);
                 }
         if (GameHost.Floating.Count > 0)

@@ -1,55 +1,15 @@
 using System;
 using System.Collections;
 using System.Globalization;
-using System.IO;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace Mars.Core
 {
     /// <summary>
-    /// The one JSON-to-object conversion of the framework: objects become Dbase, arrays object[],
-    /// integers int (long beyond int range), other numbers double. Also converts stored values to
-    /// the type a caller asks for.
+    /// Converts stored values (as JSON reading leaves them: Dbase, object[], int, long, double,
+    /// string, bool, or boxed enums) to the type a caller asks for.
     /// </summary>
     internal static class JsonData
     {
-        public static object Parse(string json)
-        {
-            using (var reader = new JsonTextReader(new StringReader(json)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Double })
-                return ToObject(JToken.ReadFrom(reader));
-        }
-
-        public static object ToObject(JToken token)
-        {
-            switch (token.Type)
-            {
-                case JTokenType.Object:
-                    var db = new Dbase();
-                    foreach (var p in (JObject)token)
-                        db[p.Key] = ToObject(p.Value);
-                    return db;
-                case JTokenType.Array:
-                    var arr = (JArray)token;
-                    var list = new object[arr.Count];
-                    for (int i = 0; i < list.Length; i++)
-                        list[i] = ToObject(arr[i]);
-                    return list;
-                case JTokenType.Integer:
-                    var l = Convert.ToInt64(((JValue)token).Value, CultureInfo.InvariantCulture);
-                    if (l >= int.MinValue && l <= int.MaxValue)
-                        return (int)l;
-                    return l;
-                case JTokenType.Float:
-                    return Convert.ToDouble(((JValue)token).Value, CultureInfo.InvariantCulture);
-                case JTokenType.Null:
-                case JTokenType.Undefined:
-                    return null;
-                default:
-                    return ((JValue)token).Value;
-            }
-        }
-
         /// <summary>
         /// Converts a stored value to t: numbers, numeric strings, booleans and enums between each
         /// other, sequences to arrays element by element. Null or an unconvertible value gives t's

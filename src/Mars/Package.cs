@@ -8,13 +8,13 @@ using Newtonsoft.Json.Linq;
 
 namespace Mars
 {
-    /// <summary>Binary JSON (BSON) tables; objects become Dbase as in Persistence.</summary>
+    /// <summary>Binary JSON (BSON) tables, read as the JSON ones are.</summary>
     public static class FastJson
     {
         public static T BinaryDeserialize<T>(byte[] data)
         {
             using (var reader = new BsonDataReader(new MemoryStream(data)) { ReadRootValueAsArray = typeof(T).IsArray })
-                return (T)JsonData.ConvertTo(JsonData.ToObject(JToken.ReadFrom(reader)), typeof(T));
+                return JsonFx.Json.JsonReader.Deserialize<T>(JToken.ReadFrom(reader).ToString());
         }
     }
 

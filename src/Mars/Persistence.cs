@@ -22,7 +22,7 @@ namespace Mars.Core
             string path = PathOf(category, key);
             if (!File.Exists(path))
                 return default(T);
-            return (T)JsonData.ConvertTo(JsonData.Parse(File.ReadAllText(path)), typeof(T));
+            return JsonFx.Json.JsonReader.Deserialize<T>(File.ReadAllText(path));
         }
 
         public static void Set(string category, string key, Dbase value)
