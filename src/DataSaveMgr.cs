@@ -79,6 +79,7 @@ public class DataSaveMgr
         Player.Curr.ChapterData.Coin = 0;
         Player.Curr.ChapterData.Items = new Dbase();
         Player.Curr.ChapterData.Equips = new Dbase();
+        Player.Curr.ChapterData.FightData = new Dbase();
 
         ArrangeBagAndEquip();
 

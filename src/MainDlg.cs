@@ -146,7 +146,7 @@ public class MainDlg : DlgBehaviour
                 //1.
                 float lifePercent = Player.Curr.ChapterData.FightData.QueryFloat("lifePercent");
                 float manaPercent = Player.Curr.ChapterData.FightData.QueryFloat("manaPercent");
-                PlayerMgr.Instance.fightData = new FightData(PlayerMgr.Instance.GetPartnerInfo(), new MPos(0, 0), lifePercent, manaPercent);
+                PlayerMgr.Instance.fightData = new FightData(PartnerMgr.Instance.GetPartnerByLevel(PlayerMgr.Instance.GetCurPartner().ClassId, Player.Curr.ChapterData.Level), new MPos(0, 0), lifePercent, manaPercent);
                 PlayerMgr.Instance.fightData.dataType = FightDataType.PARTNER;
                 // A stored lifePercent of exactly 0 is passed as true to RefreshAllExtreAttr;
                 // every other value passes false.

@@ -87,8 +87,8 @@ public class SweeperMgr
         // The map is created after the containers and the bonus choice, and before ShowMan, which
         // places the hero on it.
         MapBehaviour = MapBehaviour.Create(levelInfo);
-        ShowMan(levelInfo);
         IsPlaying = true;
+        ShowMan(levelInfo);
         DlgMgr.Instance.OpenDlg("MenuDlg");
         if (levelInfo.HasShop)
         {

@@ -32,6 +32,8 @@ public class RunTests
         Assert.Equal(1, Player.Curr.ChapterData.BeginLevel);
         Assert.DoesNotContain("LifeButton", screen);
         Assert.Contains("InventoryContents/LifeButton", play.Do("click UIButtomCanvas/MenuDlg/Inventory/InventoryButton"));
+        // The run's starting sword (attack +24) is worn and counts from the level's start.
+        Assert.Contains("HeroPanel/AttackValueText: 54\n", play.Do("click UIButtomCanvas/MenuDlg/Top/HeadButton"));
         play.NoErrors();
     }
 

@@ -74,7 +74,8 @@ public class SettlementTests
     {
         var play = new Play(Data);
         play.StartRun();
-        PlayerMgr.Instance.fightData.DoDamage(500);
+        BonusMgr.Instance.DoBonus(Player.Curr, new Dbase("type", "exp", "num", 300));
+        PlayerMgr.Instance.fightData.DoDamage(514);
         Player.Curr.ChapterData.SetFightData();
         SweeperMgr.Instance.EndLevel();
         SweeperMgr.Instance.StartLevel(1, 2);
@@ -89,7 +90,8 @@ public class SettlementTests
         Assert.Contains("是否继续上次的关卡", ScreenPrinter.Print());
         string screen = play.Do("click UITopCanvas/AlertDlg/BgImage/ConfirmButton");
         Assert.Contains("章节(幽暗洞窟/2)", screen);
-        Assert.Contains("Top/LifeValueText: 500/1000", screen);
+        // Hero level 3 (from the exp), above the partner's saved level: its max life comes back.
+        Assert.Contains("Top/LifeValueText: 514/1028", screen);
         Assert.Equal(File.ReadAllText(Path.Combine(Data, "board.txt")), Board());
         play.NoErrors();
     }
