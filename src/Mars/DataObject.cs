@@ -7,7 +7,7 @@ namespace Mars.Core
     /// Owner of data objects, keyed by DomainKey. Objects put themselves on their domain's dirty
     /// list when changed; FlushDirtyObject hands each to the sync routines.
     /// </summary>
-    public class Domain
+    public abstract class Domain
     {
         public string DomainKey { get; private set; }
         readonly List<DataObject> dirtyObjects = new List<DataObject>();
@@ -17,12 +17,9 @@ namespace Mars.Core
             DomainKey = domainKey;
         }
 
-        public virtual void Refresh(Dbase db) { }
+        public abstract void Refresh(Dbase db);
 
-        public virtual Dbase ExportToDbase()
-        {
-            return new Dbase();
-        }
+        public abstract Dbase ExportToDbase();
 
         internal void AddDirty(DataObject obj)
         {

@@ -3,26 +3,18 @@ using System;
 namespace Mars.Core
 {
     /// <summary>
-    /// The timer service's clock: Schedule, called once a frame, reads the clock given to the
-    /// constructor (milliseconds).
+    /// The timer service: no script adds a timer, so Schedule, called once a frame, has nothing to run.
     /// </summary>
     public class TimerMgr
     {
         public static TimerMgr Instance;
 
-        readonly Func<long> clockMs;
-
-        long now;
-
         public TimerMgr(Func<long> clockMs)
         {
-            this.clockMs = clockMs;
-            now = clockMs();
         }
 
         public void Schedule()
         {
-            now = clockMs();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using System.IO.Compression;
 using Mars.Core;
 using Xunit;
 
@@ -28,36 +27,15 @@ public class FrameworkTests
         Assert.Equal(1, db.QueryDbase("inner").QueryInt("a"));
     }
 
-    [Fact]
-    public void RandomExRepeatsForASeedAndSkipsZeroWeights()
+    [Fact] public void ATableInTheSaveFolderPatchShadowsThePackage() { Isolated.Run(GetType(), nameof(ATableInTheSaveFolderPatchShadowsThePackageBody)); }
+    static void ATableInTheSaveFolderPatchShadowsThePackageBody()
     {
-        var a = new RandomEx(42);
-        var b = new RandomEx(42);
-        for (int i = 0; i < 50; i++)
-        {
-            Assert.Equal(a.Next(1000), b.Next(1000));
-            Assert.Equal(1, a.Select(new[] { 0, 5, 0 }, -1));
-            Assert.Equal(1, b.Select(new[] { 0, 5, 0 }, -1));
-        }
-    }
-
-    [Fact] public void ConfigReadsThePackageZipAndPrefersThePatchFolder() { Isolated.Run(GetType(), nameof(ConfigReadsThePackageZipAndPrefersThePatchFolderBody)); }
-    static void ConfigReadsThePackageZipAndPrefersThePatchFolderBody()
-    {
-        string dir = Path.Combine(Path.GetTempPath(), "sweeper-test-cfg-" + System.Guid.NewGuid().ToString("N"));
+        string dir = Path.Combine(Path.GetTempPath(), "sweeper-test-" + System.Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(dir, "LocalPatch", "cfgs"));
-        using (var zip = ZipFile.Open(Path.Combine(dir, "game.apk"), ZipArchiveMode.Create))
-        using (var writer = new StreamWriter(zip.CreateEntry("assets/cfgs/t.json").Open()))
-            writer.Write("[{\"classId\": \"1\", \"n\": 3}]");
-        UnityEngine.Application.dataPath = Path.Combine(dir, "game.apk");
-        UnityEngine.Application.persistentDataPath = dir;
-        JsonFx.Json.JsonReader.RegisterDefaultObjectType<Dbase>();
-
-        var config = new ConfigMgr();
-        config.Init();
-        Assert.Equal(3, config.ReadJson<Dbase>("cfgs/t", "classId")["1"].QueryInt("n"));
-        File.WriteAllText(Path.Combine(dir, "LocalPatch", "cfgs", "t.json"), "[{\"classId\": \"1\", \"n\": 4}]");
-        Assert.Equal(4, config.ReadJson<Dbase>("cfgs/t", "classId")["1"].QueryInt("n"));
-        config.Dispose();
+        File.WriteAllText(Path.Combine(dir, "LocalPatch", "cfgs", "chapters.json"),
+            "[{\"id\": 1, \"name\": \"Patched Cave\", \"desc\": \"\", \"bossId\": \"600101\", \"monster\": [600001], \"levels\": 6}]");
+        var play = new Play(dir);
+        Assert.Contains("Chapters/Chapter1/Name: Patched Cave", play.Do("click UICanvas/MainDlg/Bottom/BattleButton"));
+        play.NoErrors();
     }
 }

@@ -63,8 +63,7 @@ namespace UnityEngine
         internal static IEnumerable<Type> Required(Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
-                    if (req != null) yield return req;
+                yield return rc.m_Type0;
         }
 
         /// <summary>Adds the components a type requires, without messages (views).</summary>

@@ -1,6 +1,5 @@
 // Stand-in for Unity's renderer-side types: plain holders, nothing is drawn.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -40,9 +39,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        private readonly Dictionary<string, int> integers = new Dictionary<string, int>();
-
-        public void SetInteger(string name, int value) { integers[name] = value; }
+        // Nothing reads animator parameters: the call does nothing.
+        public void SetInteger(string name, int value) { }
     }
 
     /// <summary>Plays from Play() until stopped (a looping effect).</summary>
