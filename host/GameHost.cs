@@ -68,18 +68,22 @@ public class GameHost
         for (float t = 0; t < seconds; t += EngineLoop.FrameSeconds)
         {
             EngineLoop.RunFrame();
-            foreach (var text in new[] { "UICanvas", "UITopCanvas" }.Select(Find).Where(c => c != null)
-                .SelectMany(c => c.transform.Cast<Transform>()).Select(t => t.GetComponent<GalsavikRichText>()))
-                if (text != null && !string.IsNullOrEmpty(text.text) && FloatingSeen.Add(text))
-                    Floating.Add(System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", ""));
+            var shown = new[] { "UICanvas", "UITopCanvas" }.Select(Find).Where(c => c != null)
+                .SelectMany(c => c.transform.Cast<Transform>()).Select(t => t.GetComponent<GalsavikRichText>())
+                .Where(text => text != null && !string.IsNullOrEmpty(text.text)).ToList();
+            foreach (var text in shown.Where(text => !FloatingSeen.Contains(text)))
+                Floating.Add(System.Text.RegularExpressions.Regex.Replace(text.text, "<[^>]*>", ""));
+            FloatingSeen = new HashSet<GalsavikRichText>(shown);
         }
     }
 
     /// <summary>The floating texts (damage numbers, MISS, skill names, tips) that showed since the last screen print.</summary>
     public static readonly List<string> Floating = new List<string>();
-    static readonly HashSet<GalsavikRichText> FloatingSeen = new HashSet<GalsavikRichText>();
+    /// <summary>The floating texts shown after the last frame.</summary>
+    static HashSet<GalsavikRichText> FloatingSeen = new HashSet<GalsavikRichText>();
 
-    /// <summary>The active object at a scene path such as "UICanvas/MainDlg/BattleButton"; "(Clone)" may be left out.</summary>
+    /// <summary>The active object at a scene path such as "UICanvas/MainDlg/BattleButton"; "(Clone)" may be left out;
+    /// a part "name#N" is the N-th active child of that name.</summary>
     public static GameObject Find(string path)
     {
         IEnumerable<Transform> level = UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects()
@@ -87,12 +91,68 @@ public class GameHost
         Transform found = null;
         foreach (var part in path.Split('/'))
         {
-            found = level.FirstOrDefault(t => t.gameObject.activeInHierarchy && (t.name == part || t.name == part + "(Clone)"));
+            int at = part.LastIndexOf('#'), n;
+            if (at <= 0 || !int.TryParse(part.Substring(at + 1), out n))
+            {
+                at = part.Length;
+                n = 1;
+            }
+            string name = part.Substring(0, at);
+            found = level.Where(t => t.gameObject.activeInHierarchy && (t.name == name || t.name == name + "(Clone)")).ElementAtOrDefault(n - 1);
             if (found == null)
                 return null;
             level = found.Cast<Transform>();
         }
         return found.gameObject;
+    }
+
+    /// <summary>The name of a path part: "#N" follows the N-th active child of one name from the second on.</summary>
+    public static string Part(Transform t)
+    {
+        int n = t.parent == null ? 1 : t.parent.Cast<Transform>().TakeWhile(s => s != t).Count(s => s.gameObject.activeSelf && s.name == t.name) + 1;
+        return n > 1 ? t.name + "#" + n : t.name;
+    }
+
+    static string PathOf(Transform t) { return (t.parent == null ? "" : PathOf(t.parent) + "/") + Part(t); }
+
+    /// <summary>The canvases' objects in the order they are drawn: canvas by canvas, each before its children.</summary>
+    static IEnumerable<Transform> Drawn(Transform t)
+    {
+        foreach (Transform child in t)
+            if (child.gameObject.activeSelf)
+                foreach (var d in new[] { child }.Concat(Drawn(child)))
+                    yield return d;
+    }
+
+    /// <summary>What takes a finger's tap on the object's centre before it: the path of the topmost raycast-target
+    /// graphic drawn above it, and not inside it, over that point; for an object off the canvases, an open dialog's
+    /// raycast-target mask. Null when the tap reaches the object.</summary>
+    public static string CoveredBy(GameObject go)
+    {
+        var drawn = ScreenPrinter.Canvases.Select(Find).Where(c => c != null).SelectMany(c => Drawn(c.transform)).ToList();
+        int at = drawn.IndexOf(go.transform);
+        var cover = at < 0 ? drawn.LastOrDefault(t => t.name.StartsWith("UIMask") && t.parent.GetChild(0) == t && Takes(t))
+            : drawn.Skip(at + 1).LastOrDefault(t => Takes(t) && !Inside(t, go.transform) && Over(t, go.transform.position));
+        return cover == null ? null : PathOf(cover);
+    }
+
+    static bool Takes(Transform t)
+    {
+        var graphic = t.GetComponent<Graphic>();
+        return graphic != null && graphic.enabled && graphic.raycastTarget && t is RectTransform;
+    }
+
+    static bool Inside(Transform t, Transform parent) { return t != null && (t == parent || Inside(t.parent, parent)); }
+
+    static bool Over(Transform t, Vector3 point)
+    {
+        float w = ((RectTransform)t).sizeDelta.x / 2, h = ((RectTransform)t).sizeDelta.y / 2;
+        for (var p = t; p != null; p = p.parent)
+        {
+            w *= p.localScale.x;
+            h *= p.localScale.y;
+        }
+        return Math.Abs(point.x - t.position.x) < Math.Abs(w) && Math.Abs(point.y - t.position.y) < Math.Abs(h);
     }
 
     public void Click(GameObject go, Vector2 position = default(Vector2))
@@ -174,6 +234,8 @@ public class GameHost
                     output.WriteLine("no active object at " + words[1]);
                     return true;
                 }
+                if (Covered(go, output))
+                    return true;
                 if (words[0] == "click") Click(go); else Hold(go);
                 break;
             case "tile":
@@ -184,6 +246,8 @@ public class GameHost
                     return true;
                 }
                 var target = TileTarget(int.Parse(words[1]), int.Parse(words[2]), out screen);
+                if (Covered(target, output))
+                    return true;
                 if (words[0] == "tile") Click(target, screen); else Hold(target, screen);
                 break;
             default:
@@ -193,5 +257,13 @@ public class GameHost
         Run(CommandSeconds);
         output.Write(ScreenPrinter.Print());
         return true;
+    }
+
+    static bool Covered(GameObject go, TextWriter output)
+    {
+        string cover = CoveredBy(go);
+        if (cover != null)
+            output.WriteLine("covered by " + cover);
+        return cover != null;
     }
 }

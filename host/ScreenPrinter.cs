@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 public static class ScreenPrinter
 {
-    static readonly string[] Canvases = { "UILowestCanvas", "UIButtomCanvas", "UICanvas", "UITopCanvas" };
+    public static readonly string[] Canvases = { "UILowestCanvas", "UIButtomCanvas", "UICanvas", "UITopCanvas" };
 
     public static string Print()
     {
@@ -36,7 +36,7 @@ public static class ScreenPrinter
         {
             if (!child.gameObject.activeSelf || child.localScale.x == 0 || child.localScale.y == 0)
                 continue;
-            string p = path + child.name;
+            string p = path + GameHost.Part(child);
             var button = child.GetComponent<Button>();
             var text = child.GetComponent<Text>();
             if (button != null && button.enabled)

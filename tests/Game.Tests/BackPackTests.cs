@@ -58,6 +58,7 @@ public class BackPackTests
         string screen = play.Do("click UICanvas/PropTipsDlg/UseButton");
         Assert.Equal(life + 300, fd.life);
         Assert.Equal(0, PlayerMgr.Instance.GetItemCount("10008"));
+        play.Do("click UICanvas/BackPackDlg/UIMask");
         Assert.Contains("LifeAmountText: 0", play.Do("click UIButtomCanvas/MenuDlg/Inventory/InventoryButton"));
         play.NoErrors();
     }

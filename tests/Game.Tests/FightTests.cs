@@ -60,6 +60,9 @@ public class FightTests
         WaitEnd(play);
         Assert.Equal(0, me.life);
         Assert.NotNull(play.Dlg<LiquidationDlg>());
+        // Its mask takes the taps on what lies under it.
+        Assert.Equal("covered by UICanvas/LiquidationDlg(Clone)/UIMask(Clone)\n", play.Do("click UIButtomCanvas/MenuDlg/Top/HeadButton"));
+        Assert.Equal("covered by UICanvas/LiquidationDlg(Clone)/UIMask(Clone)\n", play.Do("tile " + m.Pos.x + " " + m.Pos.y));
         play.NoErrors();
     }
 
@@ -91,6 +94,10 @@ public class FightTests
         Assert.Equal(mana - 20, me.mana);
         Assert.Contains("冷却中！", play.Do(Skill1));
         Assert.Equal(mana - 20, me.mana);
+        // At level 1 the third skill's lock panel lies over it and takes the tap.
+        Assert.StartsWith("covered by UIButtomCanvas/MenuDlg(Clone)/SkillPanel/Skill3/LockPanel", play.Do("click UIButtomCanvas/MenuDlg/SkillPanel/Skill3/SpriteImage"));
+        Assert.Equal(mana - 20, me.mana);
+        Assert.Contains("控雷术技能将在3级开启！", play.Do("click UIButtomCanvas/MenuDlg/SkillPanel/Skill3/LockPanel"));
         play.NoErrors();
     }
 

@@ -60,6 +60,21 @@ public class ForgeAndEggTests
         play.NoErrors();
     }
 
+    [Fact] public void TheSecondCellOfOneKindIsThePieceAndTheFirstItsMaterial() { Isolated.Run(GetType(), nameof(SecondCellBody)); }
+    static void SecondCellBody()
+    {
+        var play = OpenForge("w22001", "b22001");
+        Assert.Contains("ItemsPanel/Content/22001#2\n", play.Do("show"));
+        play.Do(Forge + "ItemsPanel/Content/22001#2");
+        play.Do(Forge + "ItemsPanel/Content/22001");
+        SeedRoll(r => r <= 90);
+        play.Do(Forge + "CenterPanel/StrenghButton");
+        var left = ((Prop)Player.Curr.Prop.Single().Value).Extre;
+        Assert.Equal((int)EquipQuality.WHITE, left.QueryInt("quality"));
+        Assert.Equal(1, left.QueryInt("strengthLevel"));
+        play.NoErrors();
+    }
+
     static bool EggOnBoard()
     {
         return SweeperMgr.Instance.MapBehaviour.Stones.Cast<StoneBehaviour>().Any(s => s is ItemBehaviour && ((ItemBehaviour)s).SubType == ItemType.EGG);
