@@ -4,7 +4,7 @@ using Xunit;
 
 public class StartTests
 {
-    static readonly string SecondStartData = Path.Combine(Path.GetTempPath(), "sweeper-test-second-start");
+    static readonly string SecondStartData = Path.Combine(Path.GetTempPath(), "sweeper-test-second-start-" + System.Environment.ProcessId);
 
     [Fact] public void LoadsToTheMainScreen() { Isolated.Run(GetType(), nameof(LoadsToTheMainScreenBody)); }
     static void LoadsToTheMainScreenBody()
