@@ -85,7 +85,9 @@ public class ChapterDlg : DlgBehaviour
         //向后翻动时，prev的章节隐藏在左边；向前翻动时，prev的章节隐藏在右边
         Sequence ss = DOTween.Sequence();
         // The previous chapter starts 500 units left of the current one and slides into its place
-        // while the current one slides 500 units right, both over 1 second.
+        // while the current one slides 500 units right, both over 1 second; Prev takes no tap
+        // until then.
+        Prev.interactable = false;
         prevT.transform.localPosition = forwardEndPos;
         GameObjectUtils.SetActiveEx(prevT.gameObject, true);
         ss.Append(prevT.DOLocalMove(backwardEndPos, 1.0f));
@@ -96,6 +98,7 @@ public class ChapterDlg : DlgBehaviour
         ss.InsertCallback(1.0f,
             () =>
             {
+                Prev.interactable = true;
                 RefreshChapter(prevId);
             });
     }

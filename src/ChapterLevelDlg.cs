@@ -59,10 +59,10 @@ public class ChapterLevelDlg : DlgBehaviour
     //关卡开始入口
     private void TryBeginChapter(int level)
     {
-        // Any chapter other than 1 must be finished before its levels start, and this returns with
-        // no tip.
+        // Any chapter other than 1 needs the chapter before it finished before its levels start,
+        // and this returns with no tip.
         if (ChapterId != 1 &&
-            !Player.Curr.Profile.IsChapterFinished(ChapterId))
+            !Player.Curr.Profile.IsChapterFinished(ChapterId - 1))
         {
             return;
         }

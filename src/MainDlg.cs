@@ -24,6 +24,7 @@ public class MainDlg : DlgBehaviour
     private Button BagButton;
     private Button BlacksmithButton;
     private Button WhiteButton;
+    private bool buttonsBound;
 
     public override void Init()
     {
@@ -46,8 +47,8 @@ public class MainDlg : DlgBehaviour
         TaskButton = GetOutlet<Button>("TaskButton");
         BlacksmithButton = GetOutlet<Button>("BlacksmithButton");
 
-        // RefreshDlg adds the click listeners, so calling it again on data change stacks another
-        // listener per button and one tap then opens the dialog several times.
+        // RefreshDlg adds the click listeners on its first call only; calling it again on data
+        // change refreshes the labels.
         RefreshDlg();
         CheckChapterData();
     }
@@ -87,6 +88,9 @@ public class MainDlg : DlgBehaviour
         ExpImgae.fillAmount = expScale;
         
         //注册button button event
+        if (buttonsBound)
+            return;
+        buttonsBound = true;
         BagButton.onClick.AddListener(()=> 
         {
             DlgMgr.Instance.OpenDlg("BackPackDlg", null);

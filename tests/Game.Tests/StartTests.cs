@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +27,23 @@ public class StartTests
         var play = new Play();
         Assert.Contains("BgImage/ContentText: 功能未开启", play.Do("click UICanvas/MainDlg/Bottom/RankButton"));
         Assert.DoesNotContain("AlertDlg", play.Do("click UITopCanvas/AlertDlg/BgImage/ConfirmButton"));
+        play.NoErrors();
+    }
+
+    [Fact] public void LaterChapterStartsOnceThePreviousIsFinished() { Isolated.Run(GetType(), nameof(LaterChapterStartsOnceThePreviousIsFinishedBody)); }
+    static void LaterChapterStartsOnceThePreviousIsFinishedBody()
+    {
+        var play = new Play();
+        // The shipped tables hold one chapter; a second one like it is listed for this case.
+        var chapters = (Dictionary<int, ChapterCfg>)typeof(ChapterMgr).GetField("id2Chapters", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ChapterMgr.Instance);
+        var first = chapters[1];
+        chapters.Add(2, new ChapterCfg { ID = 2, TotalLevel = first.TotalLevel, Name = "第二章", BossId = first.BossId, Desc = first.Desc, Monsters = first.Monsters });
+        DlgMgr.Instance.OpenDlg("ChapterLevelDlg", 2);
+        Assert.Contains("ChapterLevelDlg", play.Do("click UICanvas/ChapterLevelDlg/LevelListPanel/Level1"));
+        Assert.False(SweeperMgr.Instance.IsPlaying);
+        Player.Curr.Profile.SetChapterFinishLevel(1, first.TotalLevel);
+        Assert.Contains("board 章节(第二章/1)", play.Do("click UICanvas/ChapterLevelDlg/LevelListPanel/Level1"));
+        Assert.Equal(21, Player.Curr.ChapterData.BeginLevel);
         play.NoErrors();
     }
 
