@@ -89,7 +89,8 @@ public class DlgBehaviour : MonoBehaviour
         //自动绑定关闭按钮，监听事件，点击关闭窗口
         if (GetOutlet<Button>("CloseButton"))
         {
-            GetOutlet<Button>("CloseButton").onClick.AddListener(() => { this.Close(); });
+            GetOutlet<Button>("CloseButton").onClick.RemoveListener(this.Close);
+            GetOutlet<Button>("CloseButton").onClick.AddListener(this.Close);
         }
         //添加遮罩阻止点击
         AttachMask(GetMaskType());
@@ -282,13 +283,11 @@ public class DlgBehaviour : MonoBehaviour
     /// </summary>
     public Vector3 GetDlgPosition(Transform transform)
     {
-        // The parameter hides this component's transform, so the result is in the passed
-        // transform's own local space, not the dialog's.
         Vector2 screenPosition = (Vector2)RectTransformUtility.WorldToScreenPoint(GameRoot.Instance.UICamera, transform.position);
 
         Vector2 pivotWin;
         //屏幕坐标为世界坐标转换后的屏幕坐标，局部坐标为屏幕转换后的局部坐标
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(transform as RectTransform, screenPosition, GameRoot.Instance.UICamera, out pivotWin);
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(this.transform as RectTransform, screenPosition, GameRoot.Instance.UICamera, out pivotWin);
         
         return pivotWin;
     }

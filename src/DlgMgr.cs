@@ -88,11 +88,12 @@ public class DlgMgr
         var dlgGo = UnityObject.Instantiate(dlgRes);
 
         // The dialog script class must share the dialog's name exactly; if it is missing, the copy
-        // made above stays in the scene unparented and untracked.
+        // made above is destroyed again.
         var dlgType = Type.GetType(dlgName);
         if (dlgType == null)
         {
             LogMgr.Instance.Error("Can't find dialog script:{0}",dlgName);
+            UnityObject.Destroy(dlgGo);
             return null;
         }
 

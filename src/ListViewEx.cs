@@ -489,9 +489,7 @@ public class ListViewEx : MonoBehaviour
                 int yCount = idx % PerRowCount;
 
                 float x = xCount * ItemWidth + ((xCount == 0) ? 0 : xCount * ItemSpaceX);
-                // The y offset grows with yCount, so later items in a column are placed higher,
-                // unlike the vertical branch.
-                float y = yCount * ItemHeight - ((yCount == 0) ? 0 : yCount * ItemSpaceY) + startPos;
+                float y = -yCount * ItemHeight - ((yCount == 0) ? 0 : yCount * ItemSpaceY) + startPos;
 
                 item.itemTrans.anchoredPosition3D = new Vector3(x, y, 0);
 
@@ -575,7 +573,7 @@ public class ListViewEx : MonoBehaviour
             if (frist.dataIndex % PerRowCount == 0)
             {
                 x = frist.itemTrans.anchoredPosition.x - (ItemSpaceX + ItemWidth);
-                y = (PerRowCount - 1) * (ItemHeight + ItemSpaceY) + GetHorizontalItemStartYPos();
+                y = -(PerRowCount - 1) * (ItemHeight + ItemSpaceY) + GetHorizontalItemStartYPos();
             }
             else
             {
@@ -625,7 +623,7 @@ public class ListViewEx : MonoBehaviour
             else
             {
                 x = last.itemTrans.anchoredPosition.x;
-                y = last.itemTrans.anchoredPosition.y + ItemSpaceY + ItemHeight;
+                y = last.itemTrans.anchoredPosition.y - (ItemSpaceY + ItemHeight);
             }
         }
 

@@ -127,8 +127,8 @@ public abstract class ObjectPool<T>
                         DestroyFunc(go);
                 }
             }
+            typedPools1.Clear();
         }
-        typedPools1.Clear();
     }
 
     /// <summary>
