@@ -111,6 +111,16 @@ public class ChatViewCtrl : MonoBehaviour
 			delData = allChatDatas.First.Value;
 			allChatDatas.RemoveFirst();
 		}
+		//--------
+		//如果当前显示的不是 所有的频道 （ 0 == curChannel ）
+		//如果 新添加聊天数据的频道 不是当前显示的频道
+		//-----> 直接返回，不做展示
+		if (curChannel != 0 && curChannel != channel)
+		{
+			return;
+			//ChatViewCtrl 的 Content 不用调整，直接返回；聊天的数据 已经 添加 了 allChatDatas 链表中，等待 切换频道的时候再显示相应的 聊天记录项
+		}
+
 
 		//--------
 		//删除当前记录配置的聊天期数的 第一项 聊天记录，不然聊天记录也会 无限制 put 进去 影响效率
@@ -175,15 +185,6 @@ public class ChatViewCtrl : MonoBehaviour
 					itemLast = itemLast.Next;
 				}
 			}
-		}
-		//--------
-		//如果当前显示的不是 所有的频道 （ 0 == curChannel ）
-		//如果 新添加聊天数据的频道 不是当前显示的频道
-		//-----> 直接返回，不做展示
-		if (curChannel != 0 && curChannel != channel)
-		{
-			return;
-			//ChatViewCtrl 的 Content 不用调整，直接返回；聊天的数据 已经 添加 了 allChatDatas 链表中，等待 切换频道的时候再显示相应的 聊天记录项
 		}
 		//--------添加 新的聊天记录
 		channelChatDatas.Add (addData);
