@@ -106,7 +106,9 @@ public class ScriptMgr
                     {
                         MonsterBehaviour monster = (MonsterBehaviour)stone;
                         // The death handler is hooked before the boss check, so bosses also report
-                        // their death even though their state is not changed here.
+                        // their death even though their state is not changed here. Removing before
+                        // adding keeps one hook however often the trigger runs beside the monster.
+                        monster.OnDeathEvent -= SkillTriggerMgr.Instance.OnDeathEvent;
                         monster.OnDeathEvent += SkillTriggerMgr.Instance.OnDeathEvent;
                         // Bosses are never flipped by this trigger.
                         if (monster.Grade == Grade.BOSS) continue;

@@ -47,8 +47,8 @@ public class SelectMonsterBehaviour : MonoBehaviour
 
     public void OnClick(PointerEventData eventData)
     {
-        // The manager handler is added on every click, so repeated clicks invoke it once more each
-        // time.
+        // The manager handler is added on every click and removes itself when it runs, so each
+        // click invokes it once.
         OnRealeseSkiilEvent += SkillTriggerMgr.Instance.OnRealeseSkiilEvent;
 
         //触发选中的事件

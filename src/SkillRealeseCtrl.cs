@@ -72,9 +72,12 @@ public class SkillRealeseCtrl : MonoBehaviour
         else
         {
             string skillName = skillInfo.QueryString("name");
-            // Adds a new listener each refresh of a locked skill, so repeated refreshes stack
-            // tips.
-            lockPanel.AddComponent<EventTriggerListener>().onPointerClick.AddListener(delegate (PointerEventData obj) {
+            // One listener is kept on the panel and its handler replaced on each refresh, so
+            // repeated refreshes do not stack tips.
+            EventTriggerListener lockListener = lockPanel.GetComponent<EventTriggerListener>();
+            if (lockListener == null) { lockListener = lockPanel.AddComponent<EventTriggerListener>(); }
+            lockListener.onPointerClick.RemoveAllListeners();
+            lockListener.onPointerClick.AddListener(delegate (PointerEventData obj) {
                 TipsMgr.Instance.ShowSmallTip(string.Format("{0}技能将在{1}级开启！", skillName, openLevel));
             });
         }
@@ -100,8 +103,9 @@ public class SkillRealeseCtrl : MonoBehaviour
             }
             else
             {
-                // A positive count only updates the text; the panel is shown by LoadMagic, not
-                // here.
+                // A positive count shows the panel too, so a rebuilt button still shows the
+                // rounds left.
+                waitRound.SetActive(true);
                 waitRound.GetComponentInChildren<Text>().text = coolTime.ToString();
             }
 

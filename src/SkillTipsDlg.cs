@@ -27,9 +27,9 @@ public class SkillTipsDlg : DlgBehaviour {
     }
 
     private void RefreshDlg() {
-        // Close does not return here, so the lookups below still run with the empty id.
         if (string.IsNullOrEmpty(classId)) {
             Close();
+            return;
         }
         Dbase info = SkillMgr.Instance.GetSkillInfo(classId);
         bool isbuff = false;

@@ -26,7 +26,7 @@ public static class Utils {
     public static string GEDANG = "30010";//格档 martial010
     public static string LIERENBIAOJI = "30011";//猎人标记 martial011
     public static string GEBULINZHANHOU = "30012";//戈布林战吼 martial012
-    public static string LIANJI = "30012";//连击    martial012
+    public static string LIANJI = "30013";//连击    martial013
     public static string KUANGBAO = "30014";//狂暴 martial014
     public static string ZHONGDU = "30015";//中毒 martial015
     public static string ZHANHOU = "30016";//战吼 martial016
@@ -428,7 +428,7 @@ public static class Utils {
                         case '*':
                             if (rightStack == 0)
                             {
-                                opeStack.Push(leftStack * 1);   //遇到错误继续运行
+                                opeStack.Push(0.0);
                             }
                             else
                             {

@@ -112,4 +112,31 @@ public class FightTests
         Assert.True(PlayerMgr.Instance.fightData.buffs.ContainsKey("30015"));
         play.NoErrors();
     }
+
+    [Fact] public void BombsBesideTheBossHookItsDeathOnce() { Isolated.Run(GetType(), nameof(BombsBesideTheBossBody)); }
+    static void BombsBesideTheBossBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        SweeperMgr.Instance.EndLevel();
+        RandomEx.Instance = new RandomEx(7);
+        SweeperMgr.Instance.StartLevel(1, 6, 1);
+        play.Do("wait 0.1");
+        var map = SweeperMgr.Instance.MapBehaviour;
+        var boss = map.Stones.Cast<StoneBehaviour>().OfType<MonsterBehaviour>().First(s => s.Grade == Grade.BOSS);
+        SweeperMgr.Instance.ManPosition = boss.Pos.Neighbors().First(p => map.IsValidPosition(p) && !map.GetStone(p).IsFrame());
+        PlayerMgr.Instance.DoBonus("10002", 2);
+        for (int i = 0; i < 2; i++)
+        {
+            play.Do("click UIButtomCanvas/MenuDlg/Top/HeadButton");
+            play.Do("click UICanvas/BackPackDlg/EquipmentsPanel/Content/10002");
+            play.Do("click UICanvas/PropTipsDlg/UseButton");
+            play.Do("tile " + boss.Pos.x + " " + boss.Pos.y);
+        }
+        Assert.Equal(0, PlayerMgr.Instance.GetItemCount("10002"));
+        // Its death is then reported once, not once per bomb.
+        var hooks = (System.Delegate)typeof(MonsterBehaviour).GetField("OnDeathEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(boss);
+        Assert.Single(hooks.GetInvocationList());
+        play.NoErrors();
+    }
 }
