@@ -295,7 +295,7 @@ public class EquipmentMgr
         // integer, or int.Parse throws.
         int ratio = int.Parse(Utils.Evaluator.Eval(formulaStr).ToString());
         int n = RandomEx.Instance.Next(0, MAXQWEIGHT);
-        if (n <= ratio)
+        if (n < ratio)
         {
             return formula.QueryInt("quality");
         }

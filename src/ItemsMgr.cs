@@ -550,11 +550,11 @@ public class MapInfoMgr
         }
 
         MPos keyPos;
-        // Floors up to 20 give the key to a grade-0 monster, and later floors give it to a monster
-        // in slot 3, which only a boss floor fills.
+        // Floors up to 20 and floors without a boss give the key to a grade-0 monster, and later
+        // boss floors give it to the boss in slot 3.
         if (levelInfo.Level <= 10)
             keyPos = dic[0][levelInfo.Rand.Next(dic[0].Count)];
-        else if (levelInfo.Level <= 20)
+        else if (levelInfo.Level <= 20 || !levelInfo.IsBoss)
             keyPos = dic[0][levelInfo.Rand.Next(dic[0].Count)];
         else
             keyPos = dic[3][levelInfo.Rand.Next(dic[3].Count)];
@@ -754,9 +754,9 @@ public class MapInfoMgr
                 if (l == level)
                 {
                     int randValue = random.Next(100);
-                    // Next(100) gives 0..99 and the test is inclusive, so a rate of 0 still hits
-                    // on a roll of 0 and a rate of 99 or more always hits.
-                    if (rate >= randValue)
+                    // Next(100) gives 0..99, so a rate of 0 never hits and a rate of 100 always
+                    // hits.
+                    if (rate > randValue)
                     {
                         if (type == DropType.MONSTER)
                             grade = (Grade)value.QueryInt("grade");

@@ -431,12 +431,12 @@ public class MenuDlg : DlgBehaviour
             IsExpand = false;
             // A y scale of 0 folds the panel flat while it keeps its width; the animation lasts
             // one second.
-            iTween.ScaleTo(InventoryContents.gameObject, new Vector3(1, 0), 1);
+            iTween.ScaleTo(InventoryContents.gameObject, new Vector3(1, 0, 1), 1);
         }
         else
         {
             IsExpand = true;
-            iTween.ScaleTo(InventoryContents.gameObject, new Vector3(1, 1), 1);
+            iTween.ScaleTo(InventoryContents.gameObject, new Vector3(1, 1, 1), 1);
         }
     }
 
@@ -562,7 +562,8 @@ public class MenuDlg : DlgBehaviour
 
         // It holds at the top for 0.6 s, then flies to the head button and shrinks back to half
         // size.
-        yield return new WaitForSeconds(0.6f);
+        for (float wait = 0; wait < 0.6f; wait += Time.unscaledDeltaTime)
+            yield return 0;
         progress = 0;
         speed = 1;
         while(progress < 1)

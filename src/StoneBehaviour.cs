@@ -77,9 +77,15 @@ public abstract class StoneBehaviour : MonoBehaviour
 		// use.
 		_collider.size = _colliderSize;
 		// 注册点击事件
+		// A recycled stone may still hold its listeners, so each is removed before it is added.
+		listener.onPointerClick.RemoveListener(OnPointerClick);
         listener.onPointerClick.AddListener(OnPointerClick);
 		// 长按显示标记
+		longPress.onLongPress.RemoveListener(OnLongPress);
 		longPress.onLongPress.AddListener(OnLongPress);
+		if (SignGo != null)
+			GameObject.Destroy(SignGo);
+		SignGo = null;
         isSign = false;
 		// 数据
 		Data = stoneData;

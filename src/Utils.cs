@@ -1001,9 +1001,9 @@ public static class Utils {
         {
             //水平
             if(More(end.x,start.x))
-                ret = GDirection.LEFT;
-            else if (Less(end.x,start.x))
                 ret = GDirection.RIGHT;
+            else if (Less(end.x,start.x))
+                ret = GDirection.LEFT;
         }
 
         return ret;

@@ -32,6 +32,7 @@ public class RunTests
         Assert.Equal(1, Player.Curr.ChapterData.BeginLevel);
         Assert.DoesNotContain("LifeButton", screen);
         Assert.Contains("InventoryContents/LifeButton", play.Do("click UIButtomCanvas/MenuDlg/Inventory/InventoryButton"));
+        Assert.Equal(Vector3.one, GameHost.Find("UIButtomCanvas/MenuDlg/Inventory/InventoryContents").transform.localScale);
         // The run's starting sword (attack +24) is worn and counts from the level's start.
         Assert.Contains("HeroPanel/AttackValueText: 54\n", play.Do("click UIButtomCanvas/MenuDlg/Top/HeadButton"));
         play.NoErrors();
@@ -69,6 +70,45 @@ public class RunTests
         play.Do("tile 8 1");
         Assert.False(tile.isSign);
         Assert.NotEqual(StoneState.UNCOVER, tile.State);
+        Assert.Equal(GDirection.RIGHT, Utils.CalcDirection(new Vector2(4, 1), new Vector2(6, 1)));
+        play.NoErrors();
+    }
+
+    [Fact] public void ARecycledStoneTakesEachTapAndPressOnce() { Isolated.Run(GetType(), nameof(ARecycledStoneTakesEachTapAndPressOnceBody)); }
+    static void ARecycledStoneTakesEachTapAndPressOnceBody()
+    {
+        var play = Seeded(1);
+        var map = SweeperMgr.Instance.MapBehaviour;
+        // A marked hidden tile, cleaned up and set up again, loses its mark and can be marked anew.
+        var tile = map.GetStone(MPos.B(8, 1));
+        play.Do("holdtile 8 1");
+        tile.Cleanup();
+        tile.Init(CommonData.Build(MPos.B(8, 1)), map);
+        play.Do("wait 0.1");
+        Assert.Null(tile.transform.Find("SignTips"));
+        play.Do("holdtile 8 1");
+        Assert.True(tile.isSign);
+        // The shown exit, set up again, warns once for one tap without the key.
+        foreach (int y in new[] { 1, 4, 5, 6, 7, 8 })
+            play.Do("tile 3 " + y);
+        var exit = map.GetStone(SweeperMgr.Instance.ExitPos);
+        var data = ExitData.Build(SweeperMgr.Instance.ExitPos);
+        data.State = StoneState.COVERED;
+        exit.Cleanup();
+        exit.Init(data, map);
+        string screen = play.Do("tile 3 8");
+        Assert.Single(System.Text.RegularExpressions.Regex.Matches(screen, "需要钥匙才能打开！"));
+        play.NoErrors();
+    }
+
+    [Fact] public void AFloorPast20WithoutABossGetsItsKey() { Isolated.Run(GetType(), nameof(AFloorPast20WithoutABossGetsItsKeyBody)); }
+    static void AFloorPast20WithoutABossGetsItsKeyBody()
+    {
+        var play = Seeded(1);
+        SweeperMgr.Instance.EndLevel();
+        SweeperMgr.Instance.StartLevel(1, 21, 3);
+        play.Do("wait 0.1");
+        Assert.Single(SweeperMgr.Instance.MapBehaviour.Stones.OfType<MonsterBehaviour>(), m => m.HasKey);
         play.NoErrors();
     }
 
