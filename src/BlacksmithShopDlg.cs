@@ -578,6 +578,7 @@ public class BlacksmithShopDlg : DlgBehaviour {
         RefreshCost();
         RefreshBodyEquip();
         RefreshBagItem(scrollRect.verticalNormalizedPosition);
+        RefreshSuccessRate();
         RefreshStrengthContetn();
     }
 

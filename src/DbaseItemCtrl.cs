@@ -35,8 +35,13 @@ public class DbaseItemCtrl : MonoBehaviour
 				{
 					spriteImage.sprite = targetSprite;
 				}
+				if (spriteImage != null)
+				{
+					spriteImage.gameObject.SetActive(true);
+				}
 				if (amountText != null)
 				{
+					amountText.gameObject.SetActive(true);
 					amountText.text = num.ToString();
 				}
 			}

@@ -330,7 +330,7 @@ public class ItemBoxCtrl : MonoBehaviour
         if (lockImage != null)
         {
             //设置是否锁定
-            GameObjectUtils.SetActiveEx(lockImage.gameObject, false);
+            GameObjectUtils.SetActiveEx(lockImage.gameObject, isLock);
         }
         if (freshImage != null)
         {

@@ -269,10 +269,10 @@ public class PlayerMgr
             do
             {
                 int position = FindChapterPropBox();
-                Dbase data = new Dbase("position", position.ToString(), "classId", classId, "type", type, "lock", isLock, "amount", number, "fresh", isFresh, "extre", extraDb);
+                Dbase data = new Dbase("position", position.ToString(), "classId", classId, "type", type, "lock", isLock, "amount", Mathf.Min(number, limit), "fresh", isFresh, "extre", extraDb);
                 Player.Curr.ChapterData.Items.Add(position.ToString(), data);
                 number -= limit;
-            } while (number >= limit);
+            } while (number > 0);
         }
 
         EventSystem.Instance.PublishEvent("RefreshItem", new Dbase());
@@ -313,10 +313,10 @@ public class PlayerMgr
                 do
                 {
                     int primitivePosition = FindPropBox();
-                    Dbase data = new Dbase("position", primitivePosition.ToString(), "classId", classId, "type", type, "lock", isLock, "amount", number, "fresh", isFresh, "extre", extraDb);
+                    Dbase data = new Dbase("position", primitivePosition.ToString(), "classId", classId, "type", type, "lock", isLock, "amount", Mathf.Min(number, limit), "fresh", isFresh, "extre", extraDb);
                     Player.Curr.Prop.New(primitivePosition.ToString(), data);
                     number -= limit;
-                } while (number >= limit);
+                } while (number > 0);
             }
         }
         else if (type == PropType.Equip)//是装备

@@ -100,4 +100,28 @@ public class BackPackTests
         Assert.Equal(30, Player.Curr.Profile.Money);
         play.NoErrors();
     }
+
+    [Fact] public void ALockedItemShowsItsLock() { Isolated.Run(GetType(), nameof(ALockedItemShowsItsLockBody)); }
+    static void ALockedItemShowsItsLockBody()
+    {
+        var play = new Play();
+        PlayerMgr.Instance.BonusEquipOut(Gear("24001", 4, 1, "phyDefend/10"));
+        PlayerMgr.Instance.LockItem(false, Player.Curr.Prop.Single().Key);
+        play.Do("click UICanvas/MainDlg/Bottom/BagButton");
+        Assert.NotNull(GameHost.Find("UICanvas/BackPackDlg/EquipmentsPanel/Content/24001/LockImage"));
+        play.NoErrors();
+    }
+
+    [Fact] public void GainingMoreThanAStackFillsSlotsUpToTheLimit() { Isolated.Run(GetType(), nameof(GainingMoreThanAStackBody)); }
+    static void GainingMoreThanAStackBody()
+    {
+        var play = new Play();
+        PlayerMgr.Instance.DoBonusOut("10008", 150);
+        Assert.Equal(new[] { 51, 99 }, Player.Curr.Prop.Select(p => ((Prop)p.Value).Amount).OrderBy(a => a));
+        play.StartRun();
+        PlayerMgr.Instance.DoBonus("10009", 150);
+        Assert.Equal(new[] { 51, 99 }, Player.Curr.ChapterData.Items.Values.Cast<Dbase>()
+            .Where(d => d.QueryString("classId") == "10009").Select(d => d.QueryInt("amount")).OrderBy(a => a));
+        play.NoErrors();
+    }
 }
