@@ -174,10 +174,9 @@ public class DataSaveMgr
             {
                 var extre = data.QueryDbase("extre");
                 var quality = extre.QueryInt("quality");
-                // Next(100) gives 0 to 99 and the test uses <=, so a rate of 0 still succeeds on a
-                // roll of 0.
+                // Next(100) gives 0 to 99 and the test uses <, so a rate of 0 never succeeds.
                 var rand = RandomEx.Instance.Next(100);
-                if (rand <= Utils.TAKERATES[quality])
+                if (rand < Utils.TAKERATES[quality])
                 {
                     var freeBox = PlayerMgr.Instance.FindPropBox();
                     data["position"] = freeBox.ToString();

@@ -656,7 +656,7 @@ public class PlayerMgr
     /// </summary>
     public bool StrengthEquip(int cost, float rate, Dbase wEquip, Dbase mEquip)
     {
-        // Values 0 to 99. With ran <= rate, a rate of 30 succeeds on 31 of the 100 values.
+        // Values 0 to 99. With ran < rate, a rate of 30 succeeds on 30 of the 100 values.
         int ran = RandomEx.Instance.Next(0, 100);//[min , max) ;
         // Coin and material are spent before the roll, whether or not the upgrade succeeds.
         UseCoinOut(cost);
@@ -664,7 +664,7 @@ public class PlayerMgr
         // The position is stored as an int. It is turned into the string key that storage uses.
         string wPosition = wEquip.QueryInt("position") + "";
         UseMateriaEquip(mEquip);
-        if (ran <= rate)
+        if (ran < rate)
         {
             if (!isBag)
             {

@@ -32,7 +32,7 @@ public class ForgeAndEggTests
         var play = OpenForge("b21001", "b21001", "b21001");
         play.Do(Forge + "ItemsPanel/Content/21001");
         Assert.Contains("SuccessText: 90%", play.Do(Forge + "ItemsPanel/Content/21001"));
-        SeedRoll(r => r <= 90);
+        SeedRoll(r => r < 90);
         play.Do(Forge + "CenterPanel/StrenghButton");
         Assert.NotNull(GameHost.Find("UICanvas/BlacksmithShopDlg/CenterPanel/SuccessMagic"));
         Assert.Equal(980, Player.Curr.Profile.Money);
@@ -67,7 +67,7 @@ public class ForgeAndEggTests
         Assert.Contains("ItemsPanel/Content/22001#2\n", play.Do("show"));
         play.Do(Forge + "ItemsPanel/Content/22001#2");
         play.Do(Forge + "ItemsPanel/Content/22001");
-        SeedRoll(r => r <= 90);
+        SeedRoll(r => r < 90);
         play.Do(Forge + "CenterPanel/StrenghButton");
         var left = ((Prop)Player.Curr.Prop.Single().Value).Extre;
         Assert.Equal((int)EquipQuality.WHITE, left.QueryInt("quality"));
