@@ -201,8 +201,8 @@ public class FightData
             this.phaces[key] = db.QueryInt(key);
         }
 
-        // Rebuilds life and mana as percent times (max + ext). For example, max_life 200 at 50
-        // gives life 100.
+        // Rebuilds life and mana as percent times (max + ext, plus the bonus for life). For example,
+        // max_life 200 at 50 gives life 100.
         this.RefreshLifeAttribute();
         this.RefreshManaAttribute();
     }
@@ -379,6 +379,7 @@ public class FightData
         this.mag_defend = db.QueryInt(MAGDEFEND);
         this.range = db.QueryInt(RANGE);
         this.lifePercent = (int)(((float)this.life / (float)this.max_life) * 100);
+        this.manaPercent = (int)(((float)this.mana / (float)this.max_mana) * 100);
     }
 
     /// <summary>
@@ -563,7 +564,7 @@ public class FightData
     /// <summary>
     /// Zeroing the ext fields first keeps repeated calls from stacking. Equipment comes from the
     /// chapter while SweeperMgr is playing and from the player otherwise, and each entry must be a
-    /// Dbase. Life is capped at max_life + ext_maxLife, and recure then refills life and mana.
+    /// Dbase. Life is capped at the effective max life, and recure then refills life and mana.
     /// </summary>
     public void RefreshAllExtreAttr(bool recure = false){
         this.ClearExtreAttr();
@@ -591,7 +592,7 @@ public class FightData
             }
         }
 
-        int MLife = max_life + this.ext_maxLife;
+        int MLife = max_life + this.ext_maxLife + this.bonusAttr[MAXLIFE];
         if(this.life > MLife){
             this.life = MLife;
         }
@@ -641,7 +642,7 @@ public class FightData
     /// Percent is 0 to 100, so max 150 at 40 gives life 60.
     /// </summary>
     private void RefreshLifeAttribute(){
-        this.life = (int)((this.max_life + this.ext_maxLife) * this.lifePercent / 100f);
+        this.life = (int)((this.max_life + this.ext_maxLife + this.bonusAttr[MAXLIFE]) * this.lifePercent / 100f);
     }
 
     private void RefreshManaAttribute(){
