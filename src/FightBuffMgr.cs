@@ -8,7 +8,7 @@ public class FightBuffMgr
     //因指导者buff导致的的掉血
     public void ExcuteMeBuffs()
     {
-        Dictionary<string, int> buffs = PlayerMgr.Instance.fightData.buffs;
+        Dictionary<string, int> buffs = new Dictionary<string, int>(PlayerMgr.Instance.fightData.buffs);
         foreach (var key in buffs)
         {
             if (BuffsMgr.Instance.CheckBussIsDamage(key.Key))
@@ -27,7 +27,7 @@ public class FightBuffMgr
         if (stoneBehaviour is MonsterBehaviour)
         {
             MonsterBehaviour monsterBehaviour = (MonsterBehaviour)stoneBehaviour;
-            Dictionary<string, int> buffs = monsterBehaviour.FightData.buffs;
+            Dictionary<string, int> buffs = new Dictionary<string, int>(monsterBehaviour.FightData.buffs);
             foreach (var key in buffs)
             {
                 if (BuffsMgr.Instance.CheckBussIsDamage(key.Key))
