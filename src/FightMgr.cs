@@ -456,7 +456,7 @@ public class FightMgr
                 PlayerMgr.Instance.fightData.DoDamage(damage);
                 EventSystem.Instance.PublishEvent(EventDefine.RefreshAttrbite, new Dbase());
                 GameObject heroObj = SweeperMgr.Instance.playerGo;
-                DropLifeBehaviour.Create(hitResult["damage"].ToString(), heroObj.transform.position,
+                DropLifeBehaviour.Create(damage.ToString(), heroObj.transform.position,
                         2f, DropTextType.COMMON, true);
             }
         }
