@@ -155,8 +155,8 @@ public class DropLifeBehaviour : MonoBehaviour
         {
             key = GetFreeParabola(vectorSpeed);
             // The slot's table value becomes the upward start speed, so numbers shown at the same
-            // time take different arc heights.
-            vectorSpeed.y = Parabolas[key];
+            // time take different arc heights; with no free slot (key 0) the text starts level.
+            Parabolas.TryGetValue(key, out vectorSpeed.y);
             SetParabolaBusy(key);
         }
         to = transform.localPosition + new Vector3(offect, 100, 0);
