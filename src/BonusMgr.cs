@@ -65,13 +65,14 @@ public class BonusMgr {
     /// </summary>
     public void DoBonus(Player player, Dbase bonusDb, string bonusFrom = "") {
         // BeforeBonus is published before the handler runs, so subscribers see the bonus before it
-        // is applied.
+        // is applied, and AfterBonus with the same args once it is.
         if (bonusDb == null) return;
         var type = bonusDb.QueryString("type");
         var db = new Dbase();
         db.Add("bonusDb", bonusDb);
         EventSystem.Instance.PublishEvent("BeforeBonus", db);
         bonusFuncDic[type].DoBonus(player, bonusDb, bonusFrom);
+        EventSystem.Instance.PublishEvent("AfterBonus", db);
     }
 
     public void DoBonus(Player player, Dbase[] list, string bonusFrom) {
@@ -103,8 +104,8 @@ public class BonusMgr {
     /// <param name="lists">要合并的列表</param>
     /// <returns>合并后的列表</returns>
     public List<Dbase> MergeBonuses(List<Dbase[]> lists) {
-        // One merged record per type, so every "item" bonus sums into a single num whatever its
-        // classId.
+        // One merged value per type: "item" and "attribute" keep a record per classId or attribute,
+        // the others sum into a single num.
         var result = new List<Dbase>();
         var mapList = new Dictionary<string, System.Object>();
         for (int i = 0; i < lists.Count; i++) {
@@ -325,14 +326,19 @@ public class BonusMgr {
         }
 
         public override object BuildMergedBonus() {
-            // classId starts as 0 and MergeBonus never sets it, so merged item records only carry
-            // the summed num.
-            return new Dbase(new object[] { "type", type, "classId", 0, "num", 0 });
+            // One record per classId, its num summed.
+            return new Dictionary<string, Dbase>();
         }
 
         public override void MergeBonus(object merged, Dbase bonus0) {
-            var mergedD = (Dbase)merged;
-            mergedD.Set("num", mergedD.QueryInt("num") + bonus0.QueryInt("num"));
+            var mergedD = (Dictionary<string, Dbase>)merged;
+            var key = bonus0.QueryString("classId");
+            Dbase record;
+            if (!mergedD.TryGetValue(key, out record)) {
+                record = new Dbase(new object[] { "type", type, "classId", key, "num", 0 });
+                mergedD.Add(key, record);
+            }
+            record.Set("num", record.QueryInt("num") + bonus0.QueryInt("num"));
         }
     }
 
@@ -368,12 +374,18 @@ public class BonusMgr {
         }
 
         public override object BuildMergedBonus() {
-            return new Dbase(new object[] { "type", type, "classId", 0, "num", 0 });
+            return new Dictionary<string, Dbase>();
         }
 
         public override void MergeBonus(object merged, Dbase bonus0) {
-            var mergedD = (Dbase)merged;
-            mergedD.Set("num", mergedD.QueryInt("num") + bonus0.QueryInt("num"));
+            var mergedD = (Dictionary<string, Dbase>)merged;
+            var key = bonus0.QueryString("attribute");
+            Dbase record;
+            if (!mergedD.TryGetValue(key, out record)) {
+                record = new Dbase(new object[] { "type", type, "attribute", key, "num", 0 });
+                mergedD.Add(key, record);
+            }
+            record.Set("num", record.QueryInt("num") + bonus0.QueryInt("num"));
         }
     }
 }
