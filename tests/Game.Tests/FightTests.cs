@@ -82,6 +82,58 @@ public class FightTests
         play.NoErrors();
     }
 
+    // A chapter max-life bonus stays in life through an equipment refresh and a restore from the snapshot.
+    [Fact] public void AMaxLifeBonusCountsInLife() { Isolated.Run(GetType(), nameof(MaxLifeBody)); }
+    static void MaxLifeBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        var me = PlayerMgr.Instance.fightData;
+        BonusMgr.Instance.DoBonus(Player.Curr, new Dbase("type", "attribute", "attribute", "maxLife", "num", 200));
+        me.DoCureAll();
+        me.RefreshAllExtreAttr(false);
+        int full = me.max_life + me.ext_maxLife + 200;
+        Assert.Equal(full, me.life);
+        me.DoDamage(full / 2);
+        Player.Curr.ChapterData.SetFightData();
+        var back = new FightData(PlayerMgr.Instance.GetPartnerInfo(), new MPos(0, 0), me.GetLifePercent(), me.GetManaPercent());
+        back.RefreshAllExtreAttr(false);
+        Assert.Equal(full / 2, back.life);
+        play.NoErrors();
+    }
+
+    // Bonuses are announced after they apply; merging keeps each item and each attribute apart.
+    [Fact] public void BonusesAnnounceAndMergeByKind() { Isolated.Run(GetType(), nameof(BonusBody)); }
+    static void BonusBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        BonusMgr.Instance.Init();
+        int after = 0;
+        EventSystem.Instance.SubscribeEventChannel("AfterBonus", args => { after = Player.Curr.ChapterData.Coin; return true; });
+        BonusMgr.Instance.DoBonus(Player.Curr, new Dbase("type", "money", "num", 30));
+        Assert.Equal(30, after);
+        var merged = BonusMgr.Instance.MergeBonuses(new System.Collections.Generic.List<Dbase[]> {
+            new[] { new Dbase("type", "item", "classId", "10008", "num", 2), new Dbase("type", "attribute", "attribute", "attack", "num", 3) },
+            new[] { new Dbase("type", "item", "classId", "10011", "num", 1), new Dbase("type", "item", "classId", "10008", "num", 1),
+                new Dbase("type", "attribute", "attribute", "crit", "num", 4) } });
+        Assert.Equal(new[] { "item 10008 3", "item 10011 1", "attribute attack 3", "attribute crit 4" },
+            merged.Select(d => d.QueryString("type") + " " + d.QueryString(d.ContainsKey("attribute") ? "attribute" : "classId") + " " + d.QueryInt("num")));
+        play.NoErrors();
+    }
+
+    // Six damage numbers drifting the same way at once: the sixth, with no arc slot left, still shows.
+    [Fact] public void SixDamageNumbersAtOnceAllShow() { Isolated.Run(GetType(), nameof(NumbersBody)); }
+    static void NumbersBody()
+    {
+        var play = new Play();
+        play.StartRun();
+        for (int i = 1; i <= 6; i++)
+            DropLifeBehaviour.Create("" + (100 + i), SweeperMgr.Instance.playerGo.transform.position, 2f, DropTextType.DAMAGE, false);
+        Assert.Contains("106", play.Do("wait 0.1"));
+        play.NoErrors();
+    }
+
     [Fact] public void ASkillTakesItsCostThenCools() { Isolated.Run(GetType(), nameof(SkillBody)); }
     static void SkillBody()
     {
