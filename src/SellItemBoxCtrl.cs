@@ -14,6 +14,7 @@ public class SellItemBoxCtrl : MonoBehaviour
     private LongPressEventTrigger longListener;
     private Dbase extreDb;
     private PropType propType;
+    private int price;
     public Text priceText;
     public Image qualityImage;
     public Image spriteImage;
@@ -126,7 +127,7 @@ public class SellItemBoxCtrl : MonoBehaviour
         extreDb = data.QueryDbase("extre");
         propType = (PropType)data.QueryInt("type");
         name = data.QueryString("name");
-        int price = data.QueryInt("price");
+        price = data.QueryInt("price");
         int quality = 0;
         if (extreDb != null)
         {
@@ -165,8 +166,8 @@ public class SellItemBoxCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// Equipment is priced by quality times the base buy price; other items read back the displayed
-    /// text, which fails to parse after K or M abbreviation and then gives 0.
+    /// Equipment is priced by quality times the base buy price; other items keep the stored price,
+    /// since the displayed text may be abbreviated with K or M.
     /// </summary>
     private int GetPrice()
     {
@@ -176,10 +177,6 @@ public class SellItemBoxCtrl : MonoBehaviour
             int level = extreDb.QueryInt("level");
             return Utils.SHOPEQUIPMENGTSELL[quality] * ItemsMgr.Instance.GetItemBuyPrice(classId);
         }
-        else if (Utils.StringIsNumber(priceText.text))
-        {
-            return int.Parse(priceText.text);
-        }
-        return 0;
+        return price;
     }
 }

@@ -123,14 +123,15 @@ public class ShopDlg : DlgBehaviour {
             return;
         }
         // Runs only after the player confirms; positions are looked up again at that point, and
-        // the price is unit price times amount, e.g. 3 items at 20 give 60 coins.
+        // the price is unit price times the quality multiplier times amount, as in the sale queue,
+        // e.g. 3 quality 1 items at 20 give 120 coins.
         System.Action action = () => {
             var sellCoin = 0;
             foreach (var key in keyList) {
                 var prop0 = PlayerMgr.Instance.FindPropByPosition(key);
                 var amount0 = prop0.QueryInt("amount");
                 var classId = prop0.QueryString("classId");
-                var sp0 = ItemsMgr.Instance.GetItemSellPrice(classId);
+                var sp0 = ItemsMgr.Instance.GetItemSellPrice(classId) * Utils.SHOPEQUIPMENGTSELL[prop0.QueryDbase("extre").QueryInt("quality")];
                 PlayerMgr.Instance.UseItem(key, amount0);
                 sellCoin += sp0 * amount0;
             }

@@ -38,6 +38,12 @@ public class WaitingSellBoxCtrl : MonoBehaviour
         {
             return;
         }
+        // A copy still flying back from the last drag is dropped before the new one is made.
+        if (dragingItem)
+        {
+            StopAllCoroutines();
+            GameObject.Destroy(dragingItem);
+        }
         dragingItem = this.CreateDragObject(this.spriteImage.gameObject);
         this.SetWorldPositionFromPointer(dragingItem.gameObject, data);
     }
@@ -161,8 +167,10 @@ public class WaitingSellBoxCtrl : MonoBehaviour
 
     private Rect GetWaitingPanelScreenRect()
     {
-        // Fixed screen rect from (40,60) sized 660x500; it does not follow resolution.
-        return new Rect(new Vector2(40, 60), new Vector2(660, 500));
+        // The rect from (40,60) sized 660x500 on the 720x1280 reference screen, scaled as the canvas
+        // scales to the real screen.
+        float scale = Mathf.Min(Screen.width / Utils.RefSceenWidth, Screen.height / Utils.RefSceenHeight);
+        return new Rect(new Vector2(40, 60) * scale, new Vector2(660, 500) * scale);
     }
 
     public virtual void RefreshData(Dbase data)

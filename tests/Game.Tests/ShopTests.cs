@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Mars.Core;
+using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class ShopTests
@@ -16,6 +18,16 @@ public class ShopTests
         play.Do(Confirm);
         Assert.Equal(60, Player.Curr.Profile.Money);
         Assert.Equal(1, PlayerMgr.Instance.GetItemCount("10009"));
+        // A price above 9999 shows as "12K" and still buys.
+        foreach (KeyValuePair<string, object> kv in Player.Curr.Profile.ShopSell)
+            if (((Dbase)kv.Value).QueryString("classId") == "10009") ((Dbase)kv.Value).Set("price", 12345);
+        PlayerMgr.Instance.UseCoinOut(-20000);
+        play.Do("click UICanvas/ShopDlg/CloseButton");
+        Assert.Contains("10009/UnSellPanel/PriceText: 12K", play.Do("click UICanvas/MainDlg/Bottom/ShopButton"));
+        Assert.Contains("是否花费12345金币购买魔法药水？", play.Do("click UICanvas/ShopDlg/SellPanel/Content/10009"));
+        play.Do(Confirm);
+        Assert.Equal(7715, Player.Curr.Profile.Money);
+        Assert.Equal(2, PlayerMgr.Instance.GetItemCount("10009"));
         play.NoErrors();
     }
 
@@ -66,7 +78,7 @@ public class ShopTests
             var good = (Dbase)kv.Value;
             if (good.QueryInt("type") != 1) continue;
             PlayerMgr.Instance.DoBonusOut(good.QueryString("classId"), 1, true, good.QueryDbase("extre"));
-            if (good.QueryDbase("extre").QueryInt("quality") <= 1) coins += ItemsMgr.Instance.GetItemSellPrice(good.QueryString("classId"));
+            if (good.QueryDbase("extre").QueryInt("quality") <= 1) coins += ItemsMgr.Instance.GetItemSellPrice(good.QueryString("classId")) * Utils.SHOPEQUIPMENGTSELL[good.QueryDbase("extre").QueryInt("quality")];
         }
         play.Do("click UICanvas/MainDlg/Bottom/ShopButton");
         Assert.Contains("是否确定一键回收白装与蓝装？", play.Do("click UICanvas/ShopDlg/OneSaleButton"));
@@ -79,6 +91,30 @@ public class ShopTests
             kept.Add(((Dbase)kv.Value).QueryDbase("extre").QueryInt("quality"));
         kept.Sort();
         Assert.Equal(new[] { 2, 3 }, kept);
+        play.NoErrors();
+    }
+
+    [Fact] public void DraggingAQueuedItemAgainWhileItsCopyFliesBackStillReturnsIt() { Isolated.Run(GetType(), nameof(DraggingAgainBody)); }
+    static void DraggingAgainBody()
+    {
+        var play = new Play();
+        PlayerMgr.Instance.DoBonusOut("10008", 3);
+        play.Do("click UICanvas/MainDlg/Bottom/ShopButton");
+        Assert.DoesNotContain("PriceValueText: 0", play.Do("click UICanvas/ShopDlg/ItemsPanel/Content/10008"));
+        var dlg = play.Dlg<ShopDlg>();
+        var box = dlg.WaitingListView.GetChild(0).GetComponent<EventTriggerListener>();
+        // Dropped away the copy flies back for a second; a new drag meanwhile, dropped on the bag, unqueues.
+        var away = new PointerEventData(null) { position = new Vector2(360, 1000) };
+        var bag = new PointerEventData(null) { position = new Vector2(360, 500) };
+        box.OnBeginDrag(away);
+        box.OnEndDrag(away);
+        EngineLoop.RunFrame();
+        box.OnBeginDrag(away);
+        box.OnDrag(bag);
+        EngineLoop.RunFrame();
+        box.OnEndDrag(bag);
+        Assert.Contains("PriceValueText: 0", play.Do("wait 1"));
+        foreach (Transform child in dlg.transform) Assert.NotEqual("SpriteImage(Clone)", child.name);
         play.NoErrors();
     }
 }
