@@ -239,6 +239,8 @@ public class FightMgr
             case FightResultType.WIN:  // 玩家赢得战斗胜利
                 // A win heals the player by 1.
                 PlayerMgr.Instance.fightData.DoCure(1);
+                // Removed first, as a bomb's trigger may have hooked it already.
+                monster.OnDeathEvent -= SkillTriggerMgr.Instance.OnDeathEvent;
                 monster.OnDeathEvent += SkillTriggerMgr.Instance.OnDeathEvent;
                 monster.ChangeState(false);
                 if (!monster.IsHideMonster)//战斗胜利以后产生装备

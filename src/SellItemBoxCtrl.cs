@@ -166,8 +166,8 @@ public class SellItemBoxCtrl : MonoBehaviour
     }
 
     /// <summary>
-    /// Equipment is priced by quality times the base buy price; other items keep the stored price,
-    /// since the displayed text may be abbreviated with K or M.
+    /// Equipment is priced by quality times the base buy price; other items read back the displayed
+    /// text, or the stored price where the text is abbreviated with K or M.
     /// </summary>
     private int GetPrice()
     {
@@ -176,6 +176,10 @@ public class SellItemBoxCtrl : MonoBehaviour
             int quality = extreDb.QueryInt("quality");
             int level = extreDb.QueryInt("level");
             return Utils.SHOPEQUIPMENGTSELL[quality] * ItemsMgr.Instance.GetItemBuyPrice(classId);
+        }
+        else if (Utils.StringIsNumber(priceText.text))
+        {
+            return int.Parse(priceText.text);
         }
         return price;
     }

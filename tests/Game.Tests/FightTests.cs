@@ -108,7 +108,6 @@ public class FightTests
     {
         var play = new Play();
         play.StartRun();
-        BonusMgr.Instance.Init();
         int after = 0;
         EventSystem.Instance.SubscribeEventChannel("AfterBonus", args => { after = Player.Curr.ChapterData.Coin; return true; });
         BonusMgr.Instance.DoBonus(Player.Curr, new Dbase("type", "money", "num", 30));
