@@ -198,6 +198,19 @@ public class BonusMgr {
         /// 合并第一个参数的奖励至 合并后奖励
         /// </summary>
         public abstract void MergeBonus(System.Object merged, Dbase bonus);
+
+        /// <summary>
+        /// Sums bonus's num into the merged record of its keyName value, made on first use.
+        /// </summary>
+        protected void MergeByKey(Dictionary<string, Dbase> merged, string keyName, Dbase bonus) {
+            var key = bonus.QueryString(keyName);
+            Dbase record;
+            if (!merged.TryGetValue(key, out record)) {
+                record = new Dbase(new object[] { "type", type, keyName, key, "num", 0 });
+                merged.Add(key, record);
+            }
+            record.Set("num", record.QueryInt("num") + bonus.QueryInt("num"));
+        }
     }
 
     /// <summary>
@@ -331,14 +344,7 @@ public class BonusMgr {
         }
 
         public override void MergeBonus(object merged, Dbase bonus0) {
-            var mergedD = (Dictionary<string, Dbase>)merged;
-            var key = bonus0.QueryString("classId");
-            Dbase record;
-            if (!mergedD.TryGetValue(key, out record)) {
-                record = new Dbase(new object[] { "type", type, "classId", key, "num", 0 });
-                mergedD.Add(key, record);
-            }
-            record.Set("num", record.QueryInt("num") + bonus0.QueryInt("num"));
+            MergeByKey((Dictionary<string, Dbase>)merged, "classId", bonus0);
         }
     }
 
@@ -378,14 +384,7 @@ public class BonusMgr {
         }
 
         public override void MergeBonus(object merged, Dbase bonus0) {
-            var mergedD = (Dictionary<string, Dbase>)merged;
-            var key = bonus0.QueryString("attribute");
-            Dbase record;
-            if (!mergedD.TryGetValue(key, out record)) {
-                record = new Dbase(new object[] { "type", type, "attribute", key, "num", 0 });
-                mergedD.Add(key, record);
-            }
-            record.Set("num", record.QueryInt("num") + bonus0.QueryInt("num"));
+            MergeByKey((Dictionary<string, Dbase>)merged, "attribute", bonus0);
         }
     }
 }
