@@ -164,7 +164,7 @@ public class ItemsMgr
             equipment.Add("extre", extre);
             // The multiplier for slot i is scaled by the table's buy price;
             // Utils.SHOPEQUIPMENGTSELL needs at least four entries.
-            int price = (int)(Utils.SHOPEQUIPMENGTSELL[i] * Instance.GetItemBuyPrice(classId));
+            int price = Utils.SHOPEQUIPMENGTSELL[i] * Instance.GetItemBuyPrice(classId);
             equipment.Add("price", price);
             equipment.Add("sortedValue", price);
             items.Add(equipment);
@@ -172,13 +172,13 @@ public class ItemsMgr
         // During a run the two consumables sell one at a time, and three more single items are
         // added.
         int amount = SweeperMgr.Instance.IsPlaying ? 1 : 5;
-        items.Add(new Dbase("name", Instance.GetItemName("10008"), "classId", "10008", "type", 2, "amount", amount, "price", Instance.GetItemBuyPrice("10008"), "sortedValue", Instance.GetItemBuyPrice("10008")));
-        items.Add(new Dbase("name", Instance.GetItemName("10009"), "classId", "10009", "type", 2, "amount", amount, "price", Instance.GetItemBuyPrice("10009"), "sortedValue", Instance.GetItemBuyPrice("10009")));
+        items.Add(new Dbase("name", Instance.GetItemName(Utils.BLOOD_CLASS_ID), "classId", Utils.BLOOD_CLASS_ID, "type", 2, "amount", amount, "price", Instance.GetItemBuyPrice(Utils.BLOOD_CLASS_ID), "sortedValue", Instance.GetItemBuyPrice(Utils.BLOOD_CLASS_ID)));
+        items.Add(new Dbase("name", Instance.GetItemName(Utils.MANA_CLASS_ID), "classId", Utils.MANA_CLASS_ID, "type", 2, "amount", amount, "price", Instance.GetItemBuyPrice(Utils.MANA_CLASS_ID), "sortedValue", Instance.GetItemBuyPrice(Utils.MANA_CLASS_ID)));
         if (SweeperMgr.Instance.IsPlaying)
         {
-            items.Add(new Dbase("name", Instance.GetItemName("10011"), "classId", "10011", "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice("10011"), "sortedValue", Instance.GetItemBuyPrice("10011")));
-            items.Add(new Dbase("name", Instance.GetItemName("10001"), "classId", "10001", "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice("10001"), "sortedValue", Instance.GetItemBuyPrice("10001")));
-            items.Add(new Dbase("name", Instance.GetItemName("10002"), "classId", "10002", "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice("10002"), "sortedValue", Instance.GetItemBuyPrice("10002")));
+            items.Add(new Dbase("name", Instance.GetItemName(Utils.SAVE_CLASS_ID), "classId", Utils.SAVE_CLASS_ID, "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice(Utils.SAVE_CLASS_ID), "sortedValue", Instance.GetItemBuyPrice(Utils.SAVE_CLASS_ID)));
+            items.Add(new Dbase("name", Instance.GetItemName(Utils.MAP_CLASS_ID), "classId", Utils.MAP_CLASS_ID, "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice(Utils.MAP_CLASS_ID), "sortedValue", Instance.GetItemBuyPrice(Utils.MAP_CLASS_ID)));
+            items.Add(new Dbase("name", Instance.GetItemName(Utils.BOMB_CLASS_ID), "classId", Utils.BOMB_CLASS_ID, "type", 2, "amount", 1, "price", Instance.GetItemBuyPrice(Utils.BOMB_CLASS_ID), "sortedValue", Instance.GetItemBuyPrice(Utils.BOMB_CLASS_ID)));
         }
         return items;
     }
@@ -208,18 +208,18 @@ public class MapInfoMgr
         levelInfo.Attribs = new int[levelInfo.Width, levelInfo.Height];
         // Position of the floor within its group of five, mapped to 1..5 (level 5 gives 5, not 0),
         // so the wall count upper bound grows from 6 to 10 across each group.
-        int num = levelInfo.Level % 5;
-        if (num == 0)
-            num = 5;
+        int floorInGroup = levelInfo.Level % 5;
+        if (floorInGroup == 0)
+            floorInGroup = 5;
         levelInfo.IsBoss = levelInfo.Level == levelInfo.Chapter.TotalLevel;
         levelInfo.hasExit = true;
         levelInfo.IsEliteMonsterInExit = false;
         levelInfo.IsMonsterInExit = false;
         levelInfo.HasShop = levelInfo.Level % Utils.NEXTSHOP == 0;
         levelInfo.HasFileSave = levelInfo.Level % Utils.NEXTSAVE == 0;
-        // Next(5, 6 + num) yields 5 through 5 + num; for level 7, num is 2 and the count falls in
+        // Next(5, 6 + floorInGroup) yields 5 through 5 + floorInGroup; for level 7, floorInGroup is 2 and the count falls in
         // 5..7. GenerateWallStones lowers it if fewer free tiles remain.
-        levelInfo.TotolWallNum = levelInfo.Rand.Next(5, 6 + num) ;
+        levelInfo.TotolWallNum = levelInfo.Rand.Next(5, 6 + floorInGroup) ;
         // Order matters: function stones claim tiles first, common stones then fill every
         // remaining empty interior tile, and monster attributes are assigned last, once all
         // monster tiles exist.
@@ -278,31 +278,31 @@ public class MapInfoMgr
         {
             for (int l = birthPos.y - 2; l <= birthPos.y + 2; ++l)
             {
-                MPos birthPos2 = new MPos(k, l);
+                MPos tilePos = new MPos(k, l);
                 // Skips tiles off the map and those on the left or bottom frame so the start area
                 // never overwrites a border wall.
-                if (!levelInfo.IsValidPosition(birthPos2) || birthPos2.x == 0 || birthPos2.y == 0)
+                if (!levelInfo.IsValidPosition(tilePos) || tilePos.x == 0 || tilePos.y == 0)
                     continue;
-                if (eggPos.Equals(birthPos2) && hasPcEgg)
+                if (eggPos.Equals(tilePos) && hasPcEgg)
                 {
-                    levelInfo.Datas[birthPos2.x, birthPos2.y] = ItemData.Build(birthPos2, ItemType.EGG, StoneState.COVERED, levelInfo.EggKey);
+                    levelInfo.Datas[tilePos.x, tilePos.y] = ItemData.Build(tilePos, ItemType.EGG, StoneState.COVERED, levelInfo.EggKey);
                 }
                 else
                 {
                     // Distance 0 and 1 become destroyed tiles the hero stands on; the ring at
                     // distance 2 stays uncovered and is marked with attribute 1 so
                     // GenerateCommonStones may still put loot there.
-                    switch (levelInfo.birthPos.DistanceEx(birthPos2))
+                    switch (levelInfo.birthPos.DistanceEx(tilePos))
                     {
                         case 0:
-                            levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.DESTORY);
+                            levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.DESTORY);
                             break;
                         case 1:
-                            levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.DESTORY);
+                            levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.DESTORY);
                             break;
                         case 2:
-                            levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.UNCOVER);
-                            levelInfo.Attribs[birthPos2.x, birthPos2.y] = 1;
+                            levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.UNCOVER);
+                            levelInfo.Attribs[tilePos.x, tilePos.y] = 1;
                             break;
                     }
                 }
@@ -316,38 +316,38 @@ public class MapInfoMgr
             {
                 for (int l = bossPos.y - 2; l <= bossPos.y + 2; ++l)
                 {
-                    MPos birthPos2 = new MPos(k, l);
+                    MPos tilePos = new MPos(k, l);
                     // Same guard as the start area, but against the top frame row, since the boss
                     // sits near the top at Height - 3.
-                    if (!levelInfo.IsValidPosition(birthPos2) || birthPos2.x == 0 || birthPos2.y == levelInfo.Height - 1)
+                    if (!levelInfo.IsValidPosition(tilePos) || tilePos.x == 0 || tilePos.y == levelInfo.Height - 1)
                         continue;
-                    switch (bossPos.DistanceEx(birthPos2))
+                    switch (bossPos.DistanceEx(tilePos))
                     {
                         case 0:
-                            levelInfo.Datas[birthPos2.x, birthPos2.y] = MonsterData.Build(birthPos2, StoneState.COVERED, Grade.BOSS);
+                            levelInfo.Datas[tilePos.x, tilePos.y] = MonsterData.Build(tilePos, StoneState.COVERED, Grade.BOSS);
                             break;
                         case 1:
-                            var direction = birthPos2.NeighborDir(bossPos);
+                            var direction = tilePos.NeighborDir(bossPos);
                             // Tiles below the boss open toward the hero and become uncovered
                             // ground, tiles above become stone walls, and the side tiles are
                             // destroyed.
                             if (direction == GDirection.LEFTDOWN || direction == GDirection.DOWN || direction == GDirection.RIGHTDOWN)
                             {
-                                levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.UNCOVER);
-                                levelInfo.Attribs[birthPos2.x, birthPos2.y] = 1;
+                                levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.UNCOVER);
+                                levelInfo.Attribs[tilePos.x, tilePos.y] = 1;
                             }
                             else if (direction == GDirection.LEFTUP || direction == GDirection.UP || direction == GDirection.RIGHTUP)
                             {
-                                levelInfo.Datas[birthPos2.x, birthPos2.y] = WallData.Build(birthPos2, WallType.STONE);
+                                levelInfo.Datas[tilePos.x, tilePos.y] = WallData.Build(tilePos, WallType.STONE);
                             }
                             else
                             {
-                                levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.DESTORY);
+                                levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.DESTORY);
                             }
                             break;
                         case 2:
-                            levelInfo.Datas[birthPos2.x, birthPos2.y] = CommonData.Build(birthPos2, StoneState.UNCOVER);
-                            levelInfo.Attribs[birthPos2.x, birthPos2.y] = 1;
+                            levelInfo.Datas[tilePos.x, tilePos.y] = CommonData.Build(tilePos, StoneState.UNCOVER);
+                            levelInfo.Attribs[tilePos.x, tilePos.y] = 1;
                             break;
                     }
                 }
@@ -362,9 +362,9 @@ public class MapInfoMgr
         {
             for (int l = 1; l < levelInfo.Height - 1; ++l)
             {
-                MPos birthPos2 = new MPos(k, l);
-                if (levelInfo.GetStoneData(birthPos2) == null)
-                    tmpList.Add(birthPos2);
+                MPos tilePos = new MPos(k, l);
+                if (levelInfo.GetStoneData(tilePos) == null)
+                    tmpList.Add(tilePos);
             }
         }
         if (levelInfo.hasExit)
@@ -408,8 +408,7 @@ public class MapInfoMgr
         int totalMonsterNum = 0;
         for (int k = 0; k < levelInfo.MonsterNums.Length; ++k)
         {
-            int num = levelInfo.MonsterNums[k];
-            totalMonsterNum += num;
+            totalMonsterNum += levelInfo.MonsterNums[k];
         }
         totalMonsterNum -= minus;
 
@@ -419,10 +418,10 @@ public class MapInfoMgr
             // for more picks than exist.
             if (totalMonsterNum > tmpList.Count)
                 totalMonsterNum = tmpList.Count;
-            int[] array = levelInfo.Rand.SelectNFromM(tmpList.Count, totalMonsterNum);
-            for (int k = 0; k < array.Length; k++)
+            int[] picks = levelInfo.Rand.SelectNFromM(tmpList.Count, totalMonsterNum);
+            for (int k = 0; k < picks.Length; k++)
             {
-                MPos pos = tmpList[array[k]];
+                MPos pos = tmpList[picks[k]];
                 levelInfo.Datas[pos.x, pos.y] = MonsterData.Build(pos, StoneState.UNCOVER, Grade.COMMON);
             }
         }
@@ -455,11 +454,11 @@ public class MapInfoMgr
         }
         if (destorySitNum == 0)
             return;
-        int[] numArray2 = levelInfo.Rand.SelectNFromM(tmpStone.Count, destorySitNum);
-        for (int k = 0; k < numArray2.Length; k++)
+        int[] picks = levelInfo.Rand.SelectNFromM(tmpStone.Count, destorySitNum);
+        for (int k = 0; k < picks.Length; k++)
         {
-            MPos pos = tmpStone[numArray2[k]];
-            levelInfo.Datas[pos.x, pos.y] = WallData.Build(pos, (WallType)((levelInfo.Rand.Next(2) == 1) ? (int)WallType.WALLA : (int)WallType.WALLB));
+            MPos pos = tmpStone[picks[k]];
+            levelInfo.Datas[pos.x, pos.y] = WallData.Build(pos, (levelInfo.Rand.Next(2) == 1) ? WallType.WALLA : WallType.WALLB);
         }
         // After walls are placed, the tile below the exit and the shop are checked so at least one
         // neighbor of each is opened.
@@ -490,11 +489,11 @@ public class MapInfoMgr
         }
         // Picking every index out of typeList.Count gives a random order, so grades are handed to
         // monster tiles in shuffled order.
-        int[] numArray = levelInfo.Rand.SelectNFromM(typeList.Count, typeList.Count);
+        int[] order = levelInfo.Rand.SelectNFromM(typeList.Count, typeList.Count);
         MPos exitMonsterPos = levelInfo.exitPos.Neighbor(GDirection.DOWN);
         // Positions of monsters grouped by grade index; slot 3 holds the boss. A slot stays null
         // when no monster of that grade was placed.
-        var dic = new List<MPos>[4];
+        var posByGrade = new List<MPos>[4];
 
         int p = 0;
         // Same column-major scan as the placement loops; p advances only for tiles that take a
@@ -516,9 +515,9 @@ public class MapInfoMgr
                             case Grade.BOSS:
                                 classId = levelInfo.Chapter.BossId;
                                 AssertX.CheckCondition(classId != null);
-                                if (dic[3] == null)
-                                    dic[3] = new List<MPos>();
-                                dic[3].Add(pos);
+                                if (posByGrade[3] == null)
+                                    posByGrade[3] = new List<MPos>();
+                                posByGrade[3].Add(pos);
                                 break;
                             default:
                                 Grade grade;
@@ -528,21 +527,21 @@ public class MapInfoMgr
                                 }
                                 else
                                 {
-                                    grade = typeList[numArray[p]];
+                                    grade = typeList[order[p]];
                                     p++;
                                 }
                                 List<string> classIds = levelInfo.Chapter.Monsters[grade];
                                 classId = classIds[levelInfo.Rand.Next(classIds.Count)];
                                 AssertX.CheckCondition(classId != null);
                                 monsterData.Grade = grade;
-                                if (dic[(int)grade] == null)
-                                    dic[(int)grade] = new List<MPos>();
-                                dic[(int)grade].Add(pos);
+                                if (posByGrade[(int)grade] == null)
+                                    posByGrade[(int)grade] = new List<MPos>();
+                                posByGrade[(int)grade].Add(pos);
                                 break;
                         }
-                        int num2 = MonsterMgr.Instance.GetLevelByCidLevel(monsterData.Grade, levelInfo.Level);
+                        int level = MonsterMgr.Instance.GetLevelByCidLevel(monsterData.Grade, levelInfo.Level);
                         monsterData.BoxType = BoxType.NONE;
-                        monsterData.Level = num2;
+                        monsterData.Level = level;
                         monsterData.ClassID = classId;
                     }
                 }
@@ -553,18 +552,18 @@ public class MapInfoMgr
         // Floors up to 20 and floors without a boss give the key to a grade-0 monster, and later
         // boss floors give it to the boss in slot 3.
         if (levelInfo.Level <= 10)
-            keyPos = dic[0][levelInfo.Rand.Next(dic[0].Count)];
+            keyPos = posByGrade[0][levelInfo.Rand.Next(posByGrade[0].Count)];
         else if (levelInfo.Level <= 20 || !levelInfo.IsBoss)
-            keyPos = dic[0][levelInfo.Rand.Next(dic[0].Count)];
+            keyPos = posByGrade[0][levelInfo.Rand.Next(posByGrade[0].Count)];
         else
-            keyPos = dic[3][levelInfo.Rand.Next(dic[3].Count)];
+            keyPos = posByGrade[3][levelInfo.Rand.Next(posByGrade[3].Count)];
         ((MonsterData)(levelInfo.GetStoneData(keyPos))).HasKey = true;
 
         // The egg goes to a random monster of the configured grade and is skipped when no monster
         // of that grade exists.
-        if (levelInfo.IsDropEgg && levelInfo.HasMonsterEgg && dic[(int)levelInfo.EggGrade] != null)
+        if (levelInfo.IsDropEgg && levelInfo.HasMonsterEgg && posByGrade[(int)levelInfo.EggGrade] != null)
         {
-            MPos hasEggPos = dic[(int)levelInfo.EggGrade][levelInfo.Rand.Next(dic[(int)levelInfo.EggGrade].Count)];
+            MPos hasEggPos = posByGrade[(int)levelInfo.EggGrade][levelInfo.Rand.Next(posByGrade[(int)levelInfo.EggGrade].Count)];
             ((MonsterData)(levelInfo.GetStoneData(hasEggPos))).HasMonsterEgg = true;
             ((MonsterData)(levelInfo.GetStoneData(hasEggPos))).EggKey = levelInfo.EggKey;
         }
@@ -572,7 +571,7 @@ public class MapInfoMgr
         {
             // On boss floors the extra bonus goes to a monster of grade 0 or 1, chosen at random.
             int index = levelInfo.Rand.Next(2);
-            MPos hasExtBonusPos = dic[index][levelInfo.Rand.Next(dic[index].Count)];
+            MPos hasExtBonusPos = posByGrade[index][levelInfo.Rand.Next(posByGrade[index].Count)];
             ((MonsterData)(levelInfo.GetStoneData(hasExtBonusPos))).HasExtBonus = true;
         }
 
@@ -583,9 +582,9 @@ public class MapInfoMgr
         {
            //从小怪到boss，随机宝箱位置
             var type = levelInfo.Rand.Next(3);
-            if (dic[type] == null || dic[type].Count == 0)
+            if (posByGrade[type] == null || posByGrade[type].Count == 0)
                 continue;
-            MPos boxpos = dic[type][levelInfo.Rand.Next(dic[type].Count)];
+            MPos boxpos = posByGrade[type][levelInfo.Rand.Next(posByGrade[type].Count)];
             if (((MonsterData)(levelInfo.GetStoneData(boxpos))).BoxType != BoxType.NONE)
             {
                 continue;
@@ -664,11 +663,11 @@ public class MapInfoMgr
             index = levelInfo.Rand.Next(tmpsPos.Count);
         }
         int[] states = new int[ScriptMgr.stoneWeights.Length];
-        int j2 = 0;
+        int poolIndex = 0;
         foreach (MPos pos in tmpsPos)
         {
             ScriptMgr.TileStates state = ScriptMgr.TileStates.INVALID;
-            if (j2++ == index)
+            if (poolIndex++ == index)
             {
                 state = ScriptMgr.TileStates.EGG;
             }
@@ -679,10 +678,10 @@ public class MapInfoMgr
                 for (int o = 0; o < 3; o++)
                 {
                     ScriptMgr.TileStates tileStates = ScriptMgr.RandomStoneBonus(levelInfo.Rand);
-                    int num = (int)tileStates;
-                    int num2 = states[num];
-                    int num3 = ScriptMgr.stoneLimits[num];
-                    if (num3 == -1 || num2 < num3)
+                    int stateIndex = (int)tileStates;
+                    int count = states[stateIndex];
+                    int limit = ScriptMgr.stoneLimits[stateIndex];
+                    if (limit == -1 || count < limit)
                     {
                         state = tileStates;
                         break;
@@ -744,8 +743,7 @@ public class MapInfoMgr
         {
             object dbo;
             Dbase value = item.Value;
-            var result = Player.Curr.Profile.Eggs.TryGetValue(item.Key, out dbo);
-            if (result) continue;
+            if (Player.Curr.Profile.Eggs.TryGetValue(item.Key, out dbo)) continue;
             int[] arr = value.QueryArray<int>("level");
             int rate = value.QueryInt("rate");
             DropType type = (DropType)value.QueryInt("type");
