@@ -153,33 +153,33 @@ public class PlayerMgr
     {
         // Returns the lowest numeric key "0", "1", ... that has no item, so a gap left by a
         // removed item is reused first.
-        int num = 0;
+        int slot = 0;
         while (true)
         {
             object prop = null;
-            Player.Curr.ChapterData.Items.TryGetValue(num.ToString(), out prop);
+            Player.Curr.ChapterData.Items.TryGetValue(slot.ToString(), out prop);
             if (prop == null)
             {
                 break;
             }
-            ++num;
+            ++slot;
         }
-        return num;
+        return slot;
     }
 
     public int FindPropBox()
     {
-        int num = 0;
+        int slot = 0;
         while (true)
         {
-            object prop = Player.Curr.Prop.Query<Prop>(num.ToString());
+            object prop = Player.Curr.Prop.Query<Prop>(slot.ToString());
             if (prop == null)
             {
                 break;
             }
-            ++num;
+            ++slot;
         }
-        return num;
+        return slot;
     }
 
     public Dbase FindPropByClassId(string classId)
@@ -189,11 +189,11 @@ public class PlayerMgr
         // the persistent profile props.
         if (SweeperMgr.Instance.IsPlaying)
         {
-            items = (Dictionary<string, object>)Player.Curr.ChapterData.Items;
+            items = Player.Curr.ChapterData.Items;
         }
         else
         {
-            items = (Dictionary<string, object>)Player.Curr.Prop.GetReadOnlyDbase();
+            items = Player.Curr.Prop.GetReadOnlyDbase();
         }
        
         if (items != null) {
@@ -202,7 +202,7 @@ public class PlayerMgr
             foreach (var pair in items)
             {
                 Dbase prop = (Dbase)pair.Value;
-                if ((string)prop.QueryString("classId") == classId)
+                if (prop.QueryString("classId") == classId)
                 {
                     return prop;
                 }
@@ -214,8 +214,7 @@ public class PlayerMgr
     public Dbase FindPropByPosition(string position)
     {
         object item = null;
-        bool isPlaying = SweeperMgr.Instance.IsPlaying;
-        if (isPlaying)
+        if (SweeperMgr.Instance.IsPlaying)
         {
             Player.Curr.ChapterData.Items.TryGetValue(position, out item);
         }
@@ -224,12 +223,11 @@ public class PlayerMgr
             Entity prop = Player.Curr.Prop.Query(position);
             if (prop != null)
             {
-                item = (Dbase)prop.GetReadOnlyDbase();
+                item = prop.GetReadOnlyDbase();
             }
         }
 
-        Dbase propinfo = (Dbase)item;
-        return propinfo;
+        return (Dbase)item;
     }
 
     /// <summary>
@@ -251,11 +249,11 @@ public class PlayerMgr
             {
                 // For example, with limit 99, holding 90 and gaining 30: the stack becomes 99 and
                 // a new slot gets 21.
-                int num1 = limit - prop.QueryInt("amount");
-                prop["amount"] = prop.QueryInt("amount") + num1;
-                int num2 = number - num1;
+                int room = limit - prop.QueryInt("amount");
+                prop["amount"] = prop.QueryInt("amount") + room;
+                int overflow = number - room;
                 int position = FindChapterPropBox();
-                Dbase data = new Dbase("position", position.ToString(), "classId", classId, "type", type, "lock", isLock, "fresh", isFresh, "amount", num2, "extre", extraDb);
+                Dbase data = new Dbase("position", position.ToString(), "classId", classId, "type", type, "lock", isLock, "fresh", isFresh, "amount", overflow, "extre", extraDb);
                 Player.Curr.ChapterData.Items.Add(position.ToString(), data);
             }
             else
@@ -296,11 +294,11 @@ public class PlayerMgr
                 string position = prop.QueryString("position");
                 if (prop.QueryInt("amount") + number > limit)
                 {
-                    int num1 = limit - prop.QueryInt("amount");
-                    Player.Curr.Prop.Query<Prop>(position).Amount = prop.QueryInt("amount") + num1;
-                    int num2 = number - num1;
+                    int room = limit - prop.QueryInt("amount");
+                    Player.Curr.Prop.Query<Prop>(position).Amount = prop.QueryInt("amount") + room;
+                    int overflow = number - room;
                     int primitivePosition = FindPropBox();
-                    Dbase data = new Dbase("position", primitivePosition.ToString(), "classId", classId, "type", type, "lock", isLock, "fresh", isFresh, "amount", num2, "extre", extraDb);
+                    Dbase data = new Dbase("position", primitivePosition.ToString(), "classId", classId, "type", type, "lock", isLock, "fresh", isFresh, "amount", overflow, "extre", extraDb);
                     Player.Curr.Prop.New(primitivePosition.ToString(), data);
                 }
                 else
@@ -611,8 +609,7 @@ public class PlayerMgr
             level = partner.Level;
         }
         string classId = partner.ClassId;
-        Dbase Info2 = PartnerMgr.Instance.GetPartnerByLevel(classId, level);
-        return Info2;
+        return PartnerMgr.Instance.GetPartnerByLevel(classId, level);
     }
 
     public void ReduceMana(string key)
