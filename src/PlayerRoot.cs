@@ -165,7 +165,7 @@ public class PlayerRoot : MonoBehaviour
         ItweenUtils.SetParent(PlayerBoneAnimaOb, transform);
         PlayerBoneAnimaOb.transform.localPosition = Vector3.zero;
         UnityArmatureComponent armatureComponent = UnityFactory.factory.BuildArmatureComponent(
-            "Armature", "BoneData", string.Empty, string.Empty, PlayerBoneAnimaOb); // 核心
+            Utils.ARMANAME, "BoneData", string.Empty, string.Empty, PlayerBoneAnimaOb); // 核心
 
         armatureComponent.armature.flipX = filpX; // 朝向处理
 
@@ -187,16 +187,16 @@ public class PlayerRoot : MonoBehaviour
 
         switch (action)
         {
-            case BoneActionType.Stand: actionAnima = "standby"; break;
-            case BoneActionType.Move: actionAnima = "walk"; break;
-            case BoneActionType.Hit: actionAnima = "attack"; break;
-            case BoneActionType.HitA: actionAnima = "attackA"; break;
-            case BoneActionType.HitB: actionAnima = "attackB"; break;
-            case BoneActionType.Death: actionAnima = "death"; break;
-            case BoneActionType.SkillA: actionAnima = "skillA"; break;
-            case BoneActionType.SkillB: actionAnima = "skillB"; break;
-            case BoneActionType.SkillC: actionAnima = "skillC"; break;
-            case BoneActionType.SkillD: actionAnima = "skillD"; break;
+            case BoneActionType.Stand: actionAnima = Utils.STANDBY; break;
+            case BoneActionType.Move: actionAnima = Utils.WALK; break;
+            case BoneActionType.Hit: actionAnima = Utils.ATTACK; break;
+            case BoneActionType.HitA: actionAnima = Utils.ATTACKA; break;
+            case BoneActionType.HitB: actionAnima = Utils.ATTACKB; break;
+            case BoneActionType.Death: actionAnima = Utils.DEATH; break;
+            case BoneActionType.SkillA: actionAnima = Utils.SKILLA; break;
+            case BoneActionType.SkillB: actionAnima = Utils.SKILLB; break;
+            case BoneActionType.SkillC: actionAnima = Utils.SKILLC; break;
+            case BoneActionType.SkillD: actionAnima = Utils.SKILLD; break;
         }
 
         if(actionAnima != null)
