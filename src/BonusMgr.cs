@@ -258,9 +258,9 @@ public class BonusMgr {
             return new Dbase(new object[] {"type",type, "num", 0});
         }
 
-        public override void MergeBonus(object merged, Dbase bonus0) {
+        public override void MergeBonus(object merged, Dbase bonus) {
             var mergedD = (Dbase)merged;
-            mergedD.Set("num", mergedD.QueryInt("num") + bonus0.QueryInt("num"));
+            mergedD.Set("num", mergedD.QueryInt("num") + bonus.QueryInt("num"));
         }
     }
 
@@ -302,9 +302,9 @@ public class BonusMgr {
             return new Dbase(new object[] { "type", type, "num", 0 });
         }
 
-        public override void MergeBonus(object merged, Dbase bonus0) {
+        public override void MergeBonus(object merged, Dbase bonus) {
             var mergedD = (Dbase)merged;
-            mergedD.Set("num", mergedD.QueryInt("num") + bonus0.QueryInt("num"));
+            mergedD.Set("num", mergedD.QueryInt("num") + bonus.QueryInt("num"));
         }
     }
 
@@ -343,8 +343,8 @@ public class BonusMgr {
             return new Dictionary<string, Dbase>();
         }
 
-        public override void MergeBonus(object merged, Dbase bonus0) {
-            MergeByKey((Dictionary<string, Dbase>)merged, "classId", bonus0);
+        public override void MergeBonus(object merged, Dbase bonus) {
+            MergeByKey((Dictionary<string, Dbase>)merged, "classId", bonus);
         }
     }
 
@@ -364,9 +364,9 @@ public class BonusMgr {
 
         public override void DoBonus(Player player, Dbase db, string bonusFrom) {
             int amount = db.QueryInt("num");
-            string classId = db.QueryString("attribute");
+            string attribute = db.QueryString("attribute");
             // Indexer += needs the attribute key to exist already in bonusAttr.
-            PlayerMgr.Instance.fightData.bonusAttr[classId] += amount;
+            PlayerMgr.Instance.fightData.bonusAttr[attribute] += amount;
             Player.Curr.ChapterData.SetFightData();
             EventSystem.Instance.PublishEvent("RefreshAttrbite", new Dbase());
         }
@@ -383,8 +383,8 @@ public class BonusMgr {
             return new Dictionary<string, Dbase>();
         }
 
-        public override void MergeBonus(object merged, Dbase bonus0) {
-            MergeByKey((Dictionary<string, Dbase>)merged, "attribute", bonus0);
+        public override void MergeBonus(object merged, Dbase bonus) {
+            MergeByKey((Dictionary<string, Dbase>)merged, "attribute", bonus);
         }
     }
 }
