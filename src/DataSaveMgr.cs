@@ -149,7 +149,7 @@ public class DataSaveMgr
     {
         // Consumables are skipped; every other item gets the next free bag slot, whose number is
         // also written into the item's position.
-        var items = (Dictionary<string, object>)Player.Curr.ChapterData.Items;
+        var items = Player.Curr.ChapterData.Items;
         foreach (var kv in items)
         {
             var data = (Dbase)kv.Value;
@@ -165,7 +165,7 @@ public class DataSaveMgr
     //玩家采录率几率获得零部件,其余获得宝箱里的道具
     public void SavePartItem()
     {
-        var items = (Dictionary<string, object>)Player.Curr.ChapterData.Items;
+        var items = Player.Curr.ChapterData.Items;
         foreach (var kv in items)
         {
             var data = (Dbase)kv.Value;
@@ -199,7 +199,7 @@ public class DataSaveMgr
     {
         // Current equipment is emptied first, then rebuilt from the run so each piece is stored
         // under its type.
-        var equips = (Dictionary<string, object>)Player.Curr.ChapterData.Equips;
+        var equips = Player.Curr.ChapterData.Equips;
 
         var keys = new List<string>();
         foreach (var kv in Player.Curr.Equipments)

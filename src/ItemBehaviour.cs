@@ -129,7 +129,7 @@ public class ItemBehaviour : StoneBehaviour
             if (path == null) return;
 
             GameObject obj = Resources.Load(path) as GameObject;
-            showItem = GameObject.Instantiate(obj) as GameObject;
+            showItem = GameObject.Instantiate(obj);
             
             // Parented under the shared items box rather than this tile, so it has to be destroyed
             // explicitly here and in Cleanup.
