@@ -129,7 +129,7 @@ public class ItemBoxCtrl : MonoBehaviour
     {
         // This uses the classId cached by RefreshData, and the item is refused before the shop
         // dialog is touched.
-        if (classId.Equals("10006"))
+        if (classId.Equals(Utils.KEY_CLASS_ID))
         {
             TipsMgr.Instance.ShowSmallTip("钥匙不可出售");
             return;
