@@ -67,8 +67,7 @@ public class ChapterBonusDlg : DlgBehaviour
         
 
         // The back button is shown only when SweeperMgr reports a save.
-        bool isSave = SweeperMgr.Instance.isSave;
-        if (isSave)
+        if (SweeperMgr.Instance.isSave)
         {
             BackButton.onClick.AddListener(() =>
             {

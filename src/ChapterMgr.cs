@@ -84,13 +84,13 @@ public class ChapterMgr
             var classId = arr[i].ToString();
             var monster = MonsterMgr.Instance.GetMonsterByClassId(classId, 1);
             var grade = monster.QueryEnum<Grade>("grade");
-            List<string> level;
-            if (!dict.TryGetValue(grade, out level))
+            List<string> classIds;
+            if (!dict.TryGetValue(grade, out classIds))
             {
-                level = new List<string>();
-                dict.Add(grade, level);
+                classIds = new List<string>();
+                dict.Add(grade, classIds);
             }
-            level.Add(classId);
+            classIds.Add(classId);
         }
 
         return dict;
