@@ -140,11 +140,10 @@ public class FightMgr
         Dbase hitResult = PrecalculationHitPlayer(monster, assumeAnimaTime);
         hitResult = PrecalculationBuffPlayer(monster, hitResult);
 
-        float times = backTime; var offsetVal = perTime * 1;
         var monsterSeq = NewSequence();
         monsterSeq.Insert(0.0f, monsterTrans.DOMove(monsterTrans.position + new Vector3(xOffset, 0, 0), perTime));
-        monsterSeq.Insert((times / 2) * perTime, monsterTrans.DOMove(monsterTrans.position, perTime));
-        monsterSeq.InsertCallback((offsetVal * times / 2), delegate
+        monsterSeq.Insert((backTime / 2) * perTime, monsterTrans.DOMove(monsterTrans.position, perTime));
+        monsterSeq.InsertCallback((perTime * backTime / 2), delegate
         {
             DoHitPlayer(monster, assumeAnimaTime, hitResult);
         });
@@ -373,18 +372,18 @@ public class FightMgr
     private Dbase PrecalculationHitMonster(MonsterBehaviour monster, float duration)
     {
         Dbase ret = new Dbase();
-        bool hitsuccess = false;
+        bool isMiss = false;
         int phaceDamage = 0;
-        int damage = CalcDamage(PlayerMgr.Instance.fightData, monster.FightData, out hitsuccess, out phaceDamage);
+        int damage = CalcDamage(PlayerMgr.Instance.fightData, monster.FightData, out isMiss, out phaceDamage);
         if (damage == 0)
         {
-            ret["MISS"] = hitsuccess;
+            ret["MISS"] = isMiss;
             ret["damage"] = 0;
             return ret;
         }
         if (damage > 0)
         {
-            int vampire = PlayerMgr.Instance.fightData.GetCurrentAttribute("vampire");//计算角色可以恢复的生命
+            int vampire = PlayerMgr.Instance.fightData.GetCurrentAttribute(FightData.VAMPIRE);//计算角色可以恢复的生命
             int value = (vampire * damage) / 100;
             if (value > 0)
             {
@@ -436,8 +435,8 @@ public class FightMgr
                 {
                     // Next(100) gives 0..99 and the test is inclusive, so this triggers on 31 of
                     // 100 rolls.
-                    int num = RandomEx.Instance.Next(100);
-                    if (num <= 30)
+                    int roll = RandomEx.Instance.Next(100);
+                    if (roll <= 30)
                     {
                         skill_GDSJ = true;
                     }
@@ -505,19 +504,19 @@ public class FightMgr
     private Dbase PrecalculationHitPlayer(MonsterBehaviour monster, float duration)
     {
         Dbase ret = new Dbase();
-        bool hitsuccess = false;
+        bool isMiss = false;
         int phaceDamage = 0;
         int damage = CalcDamage(monster.FightData, PlayerMgr.Instance.fightData,
-                out hitsuccess, out phaceDamage);
+                out isMiss, out phaceDamage);
         if (damage == 0)
         {
-            ret["MISS"] = hitsuccess;
+            ret["MISS"] = isMiss;
             ret["damage"] = 0;
             return ret;
         }
         if (damage > 0)
         {
-            int vampire = monster.FightData.GetCurrentAttribute("vampire");
+            int vampire = monster.FightData.GetCurrentAttribute(FightData.VAMPIRE);
             int value = (vampire * damage) / 100;
             if (value > 0)
             {
@@ -540,8 +539,8 @@ public class FightMgr
             if ((Utils.KUANGBAO).Equals(item) && CalcPercent(monster.FightData.life, monster.FightData.max_life) < 0.3)
             {
                 hitResult["damage"] = (int)hitResult["damage"] * 2;
-                GameObject monsterObj = SweeperMgr.Instance.playerGo;
-                DropLifeBehaviour.Create("狂暴", monsterObj.transform.position,
+                GameObject heroObj = SweeperMgr.Instance.playerGo;
+                DropLifeBehaviour.Create("狂暴", heroObj.transform.position,
                         2f, DropTextType.COMMON, true);
             }
 
@@ -591,8 +590,7 @@ public class FightMgr
 
             if ((Utils.TAISHANYADING).Equals(item))
             {
-                bool ret = hitResult.QueryBoolean("MISS");
-                if (!ret)
+                if (!hitResult.QueryBoolean("MISS"))
                 {
                     // The tripled hit fires in rounds 6, 11, 16 and so on; round 1 is left out by
                     // the round / 5 > 0 test. A miss stuns the monster instead.
@@ -714,10 +712,10 @@ public class FightMgr
     /** 
      * 计算百分比 
      */
-    private float CalcPercent(int divisor, int dividend)
+    private float CalcPercent(int dividend, int divisor)
     {
-        // A dividend of zero gives Infinity or NaN, not an exception.
-        return (float)divisor / (float)dividend;
+        // A divisor of zero gives Infinity or NaN, not an exception.
+        return (float)dividend / (float)divisor;
     }
 
     /** 
@@ -800,8 +798,8 @@ public class FightMgr
         int damage = 0;
         phaceDamage = 0;
 
-        int hitrate = attacker.hitrate + attacker.ext_hitrate + attacker.bonusAttr["hitrate"]; //计算命中
-        int dodge = defender.GetCurrentAttribute("dodge") + defender.ext_dodge + defender.bonusAttr["dodge"]; //计算闪避
+        int hitrate = attacker.hitrate + attacker.ext_hitrate + attacker.bonusAttr[FightData.HITRATE]; //计算命中
+        int dodge = defender.GetCurrentAttribute(FightData.DODGE) + defender.ext_dodge + defender.bonusAttr[FightData.DODGE]; //计算闪避
         int realHitRate = GetRealHitRate(hitrate, dodge);
         int hitResult = RandomEx.Instance.Next(0, 100);
         // Next(0, 100) gives 0..99 and the test is inclusive, so a real hit rate of 30 lands on 31
@@ -811,24 +809,24 @@ public class FightMgr
             isMiss = false;
             //lp.计算伤害值
             int realInjury = attacker.realInjury + attacker.ext_realInjury;
-            int crit = attacker.crit + attacker.ext_crit + attacker.bonusAttr["crit"]; //计算暴击
-            int tenacity = defender.tenacity + defender.ext_tenacity + defender.bonusAttr["tenacity"]; //计算韧性
+            int crit = attacker.crit + attacker.ext_crit + attacker.bonusAttr[FightData.CRIT]; //计算暴击
+            int tenacity = defender.tenacity + defender.ext_tenacity + defender.bonusAttr[FightData.TENACITY]; //计算韧性
 
-            float penetrated = GetPenetrated(attacker.penetrated + attacker.ext_penetrated + attacker.bonusAttr["penetrated"]);//物理防御穿透
+            float penetrated = GetPenetrated(attacker.penetrated + attacker.ext_penetrated + attacker.bonusAttr[FightData.PENETRATED]);//物理防御穿透
 
             //角色获取穿透属性以后，需要在获取怪物基础防御值以前计算穿透属性
-            float attactNum = (float)(attacker.GetCurrentAttribute("attack") + attacker.ext_attack + attacker.bonusAttr["attack"]);//角色当前攻击力
-            float defenceNum = (float)(defender.GetCurrentAttribute("phyDefend") + defender.ext_phyDefend + defender.bonusAttr["phyDefend"]);//怪物盔甲
+            float attactNum = (attacker.GetCurrentAttribute(FightData.ATTACK) + attacker.ext_attack + attacker.bonusAttr[FightData.ATTACK]);//角色当前攻击力
+            float defenceNum = (defender.GetCurrentAttribute(FightData.PHYDEFEND) + defender.ext_phyDefend + defender.bonusAttr[FightData.PHYDEFEND]);//怪物盔甲
 
             //相性属性
-            int attackWind = ((int)attacker.phaces["windPhase"] + attacker.bonusAttr["windPhase"]); //四相初始为0，乘积必为0
-            int attackFire = ((int)attacker.phaces["firePhase"] + attacker.bonusAttr["firePhase"]); //四相初始为0，乘积必为0
-            int attackLand = ((int)attacker.phaces["landPhase"] + attacker.bonusAttr["landPhase"]); //四相初始为0，乘积必为0
-            int attackWater = ((int)attacker.phaces["waterPhase"] + attacker.bonusAttr["waterPhase"]); //四相初始为0，乘积必为0
-            int defendWind = ((int)defender.phaces["windResistance"] + defender.bonusAttr["windResistance"]); //四相初始为0，乘积必为0
-            int defendFire = ((int)defender.phaces["fireResistance"] + defender.bonusAttr["fireResistance"]); //四相初始为0，乘积必为0
-            int defendLand = ((int)defender.phaces["landResistance"] + defender.bonusAttr["landResistance"]); //四相初始为0，乘积必为0
-            int defendWater = ((int)defender.phaces["waterResistance"] + defender.bonusAttr["waterResistance"]); //四相初始为0，乘积必为0
+            int attackWind = (attacker.phaces[FightData.WINDPHASE] + attacker.bonusAttr[FightData.WINDPHASE]); //四相初始为0，乘积必为0
+            int attackFire = (attacker.phaces[FightData.FIREPHASE] + attacker.bonusAttr[FightData.FIREPHASE]); //四相初始为0，乘积必为0
+            int attackLand = (attacker.phaces[FightData.LANDPHASE] + attacker.bonusAttr[FightData.LANDPHASE]); //四相初始为0，乘积必为0
+            int attackWater = (attacker.phaces[FightData.WATERPHASE] + attacker.bonusAttr[FightData.WATERPHASE]); //四相初始为0，乘积必为0
+            int defendWind = (defender.phaces[FightData.WINDRESISTANCE] + defender.bonusAttr[FightData.WINDRESISTANCE]); //四相初始为0，乘积必为0
+            int defendFire = (defender.phaces[FightData.FIRERESISTANCE] + defender.bonusAttr[FightData.FIRERESISTANCE]); //四相初始为0，乘积必为0
+            int defendLand = (defender.phaces[FightData.LANDRESISTANCE] + defender.bonusAttr[FightData.LANDRESISTANCE]); //四相初始为0，乘积必为0
+            int defendWater = (defender.phaces[FightData.WATERRESISTANCE] + defender.bonusAttr[FightData.WATERRESISTANCE]); //四相初始为0，乘积必为0
 
             int windAgstLand = Mathf.Max(attackWind - defendWind, 0);
             int landAgstWind = Mathf.Max(attackLand - defendLand, 0);
@@ -844,7 +842,7 @@ public class FightMgr
             // damage give (30*77)/100 = 23. The Max keeps it from going negative when damage is
             // negative.
             phaceDamage = Mathf.Max(0, ((windAgstLand + landAgstWind + fireAgstWater + waterAgstFire) * damage) / 100);
-            int specialtyDamage = defender.GetCurrentAttribute("mitigation");
+            int specialtyDamage = defender.GetCurrentAttribute(FightData.MITIGATION);
             // Mitigation is applied after phase damage is derived, so it lowers the main hit but
             // not the phase hit. Mitigation 20 turns 77 into (int)(77*0.8) = 61.
             damage = (int)(damage * (1f - specialtyDamage / 100f));
