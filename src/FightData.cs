@@ -173,7 +173,6 @@ public class FightData
                 this.bonusAttr[data.Key] = (int)data.Value;
             }
         }else if(!string.IsNullOrEmpty(db.QueryString("buffs"))){
-            string buffsStr = db.QueryString("buffs");
             string[] buffs = db.QueryString("buffs").Split(new char[]{','});
             foreach(var buff in buffs){
                 // Empty entries from stray commas and entries parsing to 0 are skipped. int.Parse
@@ -250,7 +249,7 @@ public class FightData
         int MLife = this.max_life + this.ext_maxLife + this.bonusAttr[MAXLIFE];
         this.lifePercent = (int)(((float)this.life / (float)MLife) * 100);
         if(this.dataType == FightDataType.PARTNER){
-            Mars.Core.EventSystem.Instance.PublishEvent("RefreshAttrbite", new Dbase());
+            Mars.Core.EventSystem.Instance.PublishEvent(EventDefine.RefreshAttrbite, new Dbase());
         }
 	}
 
@@ -527,31 +526,31 @@ public class FightData
     public int GetAttributeData(string attribute){
         switch(attribute){
             case LIFE:
-                return (int)this.life;
+                return this.life;
             case MAXLIFE:
-                return (int)this.max_life;
+                return this.max_life;
             case MANA:
-                return (int)this.mana;
+                return this.mana;
             case MAXMANA:
-                return (int)this.max_mana;
+                return this.max_mana;
             case ATTACK:
-                return (int)this.attack;
+                return this.attack;
             case PHYDEFEND:
-                return (int)this.phy_defend;
+                return this.phy_defend;
             case MAGDEFEND:
-                return (int)this.mag_defend;
+                return this.mag_defend;
             case BACKSHOCK:
-                return (int)this.backshock;
+                return this.backshock;
             case DODGE:
-                return (int)this.dodge;
+                return this.dodge;
             case BLOCK:
-                return (int)this.block;
+                return this.block;
             case DOUBLEHIT:
-                return (int)this.doublehit;
+                return this.doublehit;
             case MITIGATION:
-                return (int)this.mitigation;
+                return this.mitigation;
             case ADDDAMAGE:
-                return (int)this.adddamage;
+                return this.adddamage;
             default:
                 return 0;
         }
@@ -571,9 +570,9 @@ public class FightData
         Dictionary<string, object> equips = new Dictionary<string, object>();
 
         if(SweeperMgr.Instance.IsPlaying){
-            equips = (Dictionary<string, object>)Player.Curr.ChapterData.Equips;
+            equips = Player.Curr.ChapterData.Equips;
         }else{
-            equips = (Dictionary<string, object>)Player.Curr.Equipments.GetReadOnlyDbase();
+            equips = Player.Curr.Equipments.GetReadOnlyDbase();
         }
         foreach(KeyValuePair<string, object> tempData in equips){
             Dbase equipData = (Dbase)tempData.Value;
