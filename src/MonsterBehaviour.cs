@@ -220,8 +220,8 @@ public class MonsterBehaviour : StoneBehaviour {
     /// </summary>
     public void RefreshBlood()
     {
-        float max_Life = (float)fightData.max_life;
-        float life = (float)fightData.life;
+        float max_Life = fightData.max_life;
+        float life = fightData.life;
         float d = life / max_Life;
         if(LifeImageObject == null)
         {

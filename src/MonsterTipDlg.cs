@@ -188,7 +188,7 @@ public class MonsterTipDlg : DlgBehaviour
     {
         var ownerPath = MonsterMgr.Instance.GetMonsterPath(monster.ClassId);
         GameObject ownerRes = Resources.Load(ownerPath) as GameObject;
-        GameObject ownerGo = GameObject.Instantiate(ownerRes) as GameObject;
+        GameObject ownerGo = GameObject.Instantiate(ownerRes);
         ItweenUtils.SetParent(ownerGo, MonsterBone);
         // The scale and offset fit the armature into the MonsterBone slot. Sorting order 30 draws
         // it above the dialog's UI.
@@ -201,8 +201,8 @@ public class MonsterTipDlg : DlgBehaviour
         boneGo.animation.Play("standby", -1);
 
         //隐藏Canvas
-        Transform obj = ownerGo.transform.Find("Canvas");
-        obj.gameObject.SetActive(false);
+        Transform canvas = ownerGo.transform.Find("Canvas");
+        canvas.gameObject.SetActive(false);
 
         // The collider and click listener go on MonsterBone rather than on the instantiated
         // figure, so a tap anywhere on that slot triggers the roar.

@@ -254,12 +254,12 @@ public class SkillRealeseCtrl : MonoBehaviour
             {
                 case SkillCostType.LIFE:
                     // Integer math truncates: 55 life at rate 10 gives 5, not 5.5.
-                    hitLife = (int)PlayerMgr.Instance.fightData.life * costProperyRate / 100;
+                    hitLife = PlayerMgr.Instance.fightData.life * costProperyRate / 100;
                     // Strictly greater, so a cost equal to current life fails.
                     isEnough = PlayerMgr.Instance.fightData.life > hitLife;
                     break;
                 case SkillCostType.MAXLIFE:
-                    hitLife = PlayerMgr.Instance.fightData.GetCurrentAttribute("maxLife") * costProperyRate / 100;
+                    hitLife = PlayerMgr.Instance.fightData.GetCurrentAttribute(FightData.MAXLIFE) * costProperyRate / 100;
                     isEnough = PlayerMgr.Instance.fightData.life > hitLife;
                     break;
                 default:
