@@ -91,8 +91,8 @@ public class SkillTriggerMgr
             DropLifeBehaviour.Create("猎人标记" + ((att * per) / 100).ToString(), SweeperMgr.Instance.playerGo.transform.position,
             2, DropTextType.COMMON, true);
         }
-        List<string> func = Instance.CheckFightSkill(stone);
-        foreach (string item in func)
+        List<string> triggers = Instance.CheckFightSkill(stone);
+        foreach (string item in triggers)
         {
             if (Utils.LIERENBIAOJI.Equals(item) && ((MonsterBehaviour)stone).ClassId.Equals("600010"))
             {
@@ -117,8 +117,8 @@ public class SkillTriggerMgr
     public void OnApperaEvent(MonsterBehaviour monster)
     {
         monster.OnApperaEvent -= OnApperaEvent;
-        List<string> func = Instance.CheckFightSkill(monster);
-        foreach (string item in func)
+        List<string> triggers = Instance.CheckFightSkill(monster);
+        foreach (string item in triggers)
         {
             if (Utils.GEBULINZHANHOU.Equals(item)) 
             {
@@ -262,13 +262,13 @@ public class SkillTriggerMgr
         MonsterBehaviour monster = SweeperMgr.Instance.GetMonsterBehaviour(pos);
         if (monster == null) { return; }
         Dbase skillInfo = SkillMgr.Instance.GetSkillInfo(key);
-        int nameEffect = skillInfo.QueryInt("effectDamage");
+        int effectDamage = skillInfo.QueryInt("effectDamage");
         int effectPer = skillInfo.QueryInt("effectPercent");
         bool isMiss = false;
         int extDamage = 0;
         int realDamage = FightMgr.Instance.CalcDamage(PlayerMgr.Instance.fightData,
             monster.FightData, out isMiss, out extDamage, true);
-        int realReleaseDamage = realDamage * effectPer / 100 + nameEffect;
+        int realReleaseDamage = realDamage * effectPer / 100 + effectDamage;
         string buffs = skillInfo.QueryString("buffs");
         // An empty buff list or "0" means the skill has no buffs.
         if(!buffs.Equals(string.Empty) && !buffs.Equals("0")){
@@ -291,7 +291,7 @@ public class SkillTriggerMgr
         if(realReleaseDamage > 0)
         {
             DropLifeBehaviour.Create(realReleaseDamage.ToString(), monster.transform.position, 2, DropTextType.DAMAGE);
-            int vampire = PlayerMgr.Instance.fightData.GetCurrentAttribute("vampire");
+            int vampire = PlayerMgr.Instance.fightData.GetCurrentAttribute(FightData.VAMPIRE);
             // Lifesteal is a percent of the skill damage. For example, vampire 10 on 130 damage
             // heals 13.
             int plus = vampire * realReleaseDamage / 100;
@@ -306,11 +306,11 @@ public class SkillTriggerMgr
     public void ReleaseSkillToMe(string key)
     {
         Dbase skillInfo = SkillMgr.Instance.GetSkillInfo(key);
-        int nameEffect = skillInfo.QueryInt("effectDamage");
+        int effectDamage = skillInfo.QueryInt("effectDamage");
         int effectPer = skillInfo.QueryInt("effectPercent");
-        int att = PlayerMgr.Instance.fightData.GetCurrentAttribute("attack");
+        int att = PlayerMgr.Instance.fightData.GetCurrentAttribute(FightData.ATTACK);
         // Uses the player's own attack with no miss roll. The player takes the damage.
-        int realReleaseDamage = att * effectPer / 100 + nameEffect;
+        int realReleaseDamage = att * effectPer / 100 + effectDamage;
         string buffs = skillInfo.QueryString("buffs");
         if (!buffs.Equals(string.Empty) && !buffs.Equals("0"))
         {
@@ -340,7 +340,7 @@ public class SkillTriggerMgr
         // updated count.
         SweeperMgr.Instance.MapBehaviour.RefreshMonsteAmount();
         EventSystem.Instance.PublishEvent("RefreshMonsterAmount", new Dbase());
-        List<string> func = Instance.CheckFightSkill(monster);
+        List<string> triggers = Instance.CheckFightSkill(monster);
         #region 统计击杀怪物
 
         AddKillMonster();
@@ -362,7 +362,7 @@ public class SkillTriggerMgr
                 }
             }
         }
-        foreach (string item in func)
+        foreach (string item in triggers)
         {
             if (Utils.MANGSHOUZHILI.Equals(item))
             {
