@@ -169,7 +169,7 @@ public class ScriptMgr
         // Both refresh events are published so the item count and the attribute panel show the new
         // values.
         EventSystem.Instance.PublishEvent("RefreshItem", new Dbase());
-        EventSystem.Instance.PublishEvent("RefreshAttrbite", new Dbase());
+        EventSystem.Instance.PublishEvent(EventDefine.RefreshAttrbite, new Dbase());
     }
 
     /// <summary>
@@ -183,7 +183,7 @@ public class ScriptMgr
         ItweenUtils.SetParent(go, SweeperMgr.Instance.playerGo); 
         go.transform.localPosition = -Vector3.forward;
         EventSystem.Instance.PublishEvent("RefreshItem", new Dbase());
-        EventSystem.Instance.PublishEvent("RefreshAttrbite", new Dbase());
+        EventSystem.Instance.PublishEvent(EventDefine.RefreshAttrbite, new Dbase());
     }
 
     public static void Script10011()
@@ -357,7 +357,7 @@ public class ScriptMgr
         // Ceiling division of the level by LAYTERCOUNT picks the layer row. For example, with
         // LAYTERCOUNT 5, level 5 gives layer 1 and level 6 gives layer 2.
         int layer = level / Utils.LAYTERCOUNT + (level % Utils.LAYTERCOUNT > 0 ? 1 : 0);
-        int[] array = Utils.LAYERMONSTER[layer];
+        int[] monsterCounts = Utils.LAYERMONSTER[layer];
         switch (grade)
         {
             case Grade.COMMON:
@@ -365,7 +365,7 @@ public class ScriptMgr
             case Grade.ELITE:
                 // The Grade value is used as the column index into the layer row, so COMMON
                 // through ELITE must map to valid indices. BOSS always gets 0 here.
-                return array[(int)grade];
+                return monsterCounts[(int)grade];
             default:
                 return 0;
         }
@@ -398,7 +398,6 @@ public class ScriptMgr
     {
         // The weighted pick's index is cast straight to TileStates, which is why stoneWeights
         // follows the enum order.
-        ScriptMgr.TileStates choice = (ScriptMgr.TileStates)rand.Select(stoneWeights, -1);
-        return choice;
+        return (ScriptMgr.TileStates)rand.Select(stoneWeights, -1);
     }
 }

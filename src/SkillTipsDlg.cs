@@ -47,7 +47,7 @@ public class SkillTipsDlg : DlgBehaviour {
             PropImage.sprite = SpriteAtlasMgr.Instance.GetSprite(classId);
         }
         if (IconImage != null) {
-            IconImage.sprite = SpriteAtlasMgr.Instance.GetSprite(EquipmentMgr.GetQualityImage(0));
+            IconImage.sprite = SpriteAtlasMgr.Instance.GetSprite(EquipmentMgr.GetQualityImage(Utils.COMMONQUALITY));
         }
         if (NameText != null) {
             NameText.text = info.QueryString("name");
