@@ -248,11 +248,11 @@ public class BackPackDlg : DlgBehaviour
         // own props. The same split is used for equipment, level and experience.
         if (SweeperMgr.Instance.IsPlaying)
         {
-            dict = (Dictionary<string, object>)Player.Curr.ChapterData.Items;
+            dict = Player.Curr.ChapterData.Items;
         }
         else
         {
-            dict = (Dictionary<string, object>)Player.Curr.Prop.GetReadOnlyDbase();
+            dict = Player.Curr.Prop.GetReadOnlyDbase();
         }
         foreach (var kv in dict)
         {
@@ -401,11 +401,11 @@ public class BackPackDlg : DlgBehaviour
         Dictionary<string, object> dict = new Dictionary<string, object>();
         if (SweeperMgr.Instance.IsPlaying)
         {
-            dict = (Dictionary<string, object>)Player.Curr.ChapterData.Equips;
+            dict = Player.Curr.ChapterData.Equips;
         }
         else
         {
-            dict = (Dictionary<string, object>)Player.Curr.Equipments.GetReadOnlyDbase();
+            dict = Player.Curr.Equipments.GetReadOnlyDbase();
         }
         // Nothing is worn in this data set, so every slot keeps its current content.
         if (dict == null)
@@ -437,24 +437,24 @@ public class BackPackDlg : DlgBehaviour
 
         // Each shown value is base + ext_ + bonusAttr. realInjury has no bonus term here or in
         // CalculateCombat. The indexer keys must exist in bonusAttr and phaces.
-        AttackValueText.text = string.Empty + (fd.attack + fd.ext_attack + fd.bonusAttr["attack"]);
-        DefendValueText.text = string.Empty + (fd.phy_defend + fd.ext_phyDefend + fd.bonusAttr["phyDefend"]);
-        CritValueText.text = string.Empty + (fd.crit + fd.ext_crit + fd.bonusAttr["crit"]);
-        PenetValueText.text = string.Empty + (fd.penetrated + fd.ext_penetrated + fd.bonusAttr["penetrated"]);
-        HitrateValueText.text = string.Empty + (fd.hitrate + fd.ext_hitrate + fd.bonusAttr["hitrate"]);
-        TenacValueText.text = string.Empty + (fd.tenacity + fd.ext_tenacity + fd.bonusAttr["tenacity"]);
-        DodgeValueText.text = string.Empty + (fd.dodge + fd.ext_dodge + fd.bonusAttr["dodge"]);
+        AttackValueText.text = string.Empty + (fd.attack + fd.ext_attack + fd.bonusAttr[FightData.ATTACK]);
+        DefendValueText.text = string.Empty + (fd.phy_defend + fd.ext_phyDefend + fd.bonusAttr[FightData.PHYDEFEND]);
+        CritValueText.text = string.Empty + (fd.crit + fd.ext_crit + fd.bonusAttr[FightData.CRIT]);
+        PenetValueText.text = string.Empty + (fd.penetrated + fd.ext_penetrated + fd.bonusAttr[FightData.PENETRATED]);
+        HitrateValueText.text = string.Empty + (fd.hitrate + fd.ext_hitrate + fd.bonusAttr[FightData.HITRATE]);
+        TenacValueText.text = string.Empty + (fd.tenacity + fd.ext_tenacity + fd.bonusAttr[FightData.TENACITY]);
+        DodgeValueText.text = string.Empty + (fd.dodge + fd.ext_dodge + fd.bonusAttr[FightData.DODGE]);
         RealInjueValueText.text = string.Empty + (fd.realInjury + fd.ext_realInjury);
 
-        FireText.text = string.Empty + (fd.phaces["firePhase"] + fd.bonusAttr["firePhase"]);
-        LandText.text = string.Empty + (fd.phaces["landPhase"] + fd.bonusAttr["landPhase"]);
-        WaterText.text = string.Empty + (fd.phaces["waterPhase"] + fd.bonusAttr["waterPhase"]);
-        WindText.text = string.Empty + (fd.phaces["windPhase"] + fd.bonusAttr["windPhase"]);
+        FireText.text = string.Empty + (fd.phaces[FightData.FIREPHASE] + fd.bonusAttr[FightData.FIREPHASE]);
+        LandText.text = string.Empty + (fd.phaces[FightData.LANDPHASE] + fd.bonusAttr[FightData.LANDPHASE]);
+        WaterText.text = string.Empty + (fd.phaces[FightData.WATERPHASE] + fd.bonusAttr[FightData.WATERPHASE]);
+        WindText.text = string.Empty + (fd.phaces[FightData.WINDPHASE] + fd.bonusAttr[FightData.WINDPHASE]);
 
-        FireDefendText.text = string.Empty + (fd.phaces["fireResistance"] + fd.bonusAttr["fireResistance"]);
-        LandDefendText.text = string.Empty + (fd.phaces["landResistance"] + fd.bonusAttr["landResistance"]);
-        WaterDefendText.text = string.Empty + (fd.phaces["waterResistance"] + fd.bonusAttr["waterResistance"]);
-        WindDefendText.text = string.Empty + (fd.phaces["windResistance"] + fd.bonusAttr["windResistance"]);
+        FireDefendText.text = string.Empty + (fd.phaces[FightData.FIRERESISTANCE] + fd.bonusAttr[FightData.FIRERESISTANCE]);
+        LandDefendText.text = string.Empty + (fd.phaces[FightData.LANDRESISTANCE] + fd.bonusAttr[FightData.LANDRESISTANCE]);
+        WaterDefendText.text = string.Empty + (fd.phaces[FightData.WATERRESISTANCE] + fd.bonusAttr[FightData.WATERRESISTANCE]);
+        WindDefendText.text = string.Empty + (fd.phaces[FightData.WINDRESISTANCE] + fd.bonusAttr[FightData.WINDRESISTANCE]);
 
         Dbase partnerInfo = PlayerMgr.Instance.GetPartnerInfo();
         string name = partnerInfo.QueryString("name");
@@ -476,7 +476,7 @@ public class BackPackDlg : DlgBehaviour
 
         // Max life includes the bonus attribute, while max mana below does not. The fill is life /
         // max. For example, 50 / 200 gives 0.25.
-        int MaxLife = fd.max_life + fd.ext_maxLife + fd.bonusAttr["maxLife"];
+        int MaxLife = fd.max_life + fd.ext_maxLife + fd.bonusAttr[FightData.MAXLIFE];
         string lifeStr = string.Format("{0}/{1}", fd.life, MaxLife);
         LifeImage.fillAmount = (float)fd.life / MaxLife;
         LifeText.text = lifeStr;
@@ -490,8 +490,7 @@ public class BackPackDlg : DlgBehaviour
                                         PlayerMgr.Instance.GetTotleExpToNextLevel(level));
         // The "current/needed" string is evaluated as a division to get the bar fill. For example,
         // "30/120" gives 0.25. Both values must be numeric for the expression to parse.
-        float num = float.Parse(Utils.Evaluator.Eval(expStr).ToString());
-        ExpImage.fillAmount = num;
+        ExpImage.fillAmount = float.Parse(Utils.Evaluator.Eval(expStr).ToString());
         ExpText.text = expStr;
     }
 
@@ -606,8 +605,7 @@ public class BackPackDlg : DlgBehaviour
     private void ReplaceEquip(GameObject go, Dbase prop)
     {
         // The slot view only changes after PlayerMgr accepts the equip.
-        bool flag = PlayerMgr.Instance.PutOnEquip(prop);
-        if (!flag)
+        if (!PlayerMgr.Instance.PutOnEquip(prop))
         {
             return;
         }
@@ -640,23 +638,23 @@ public class BackPackDlg : DlgBehaviour
         // Every key here must exist in Utils.COMBATCALC, or the lookup below throws.
         Dictionary<string, int> combatDict = new Dictionary<string, int>()
         {
-                { "life", fightData.max_life + fightData.ext_maxLife + fightData.bonusAttr["maxLife"] },
-                { "attack", fightData.attack + fightData.ext_attack + fightData.bonusAttr["attack"] },
-                { "phyDefend", fightData.phy_defend + fightData.ext_phyDefend + fightData.bonusAttr["phyDefend"] },
+                { "life", fightData.max_life + fightData.ext_maxLife + fightData.bonusAttr[FightData.MAXLIFE] },
+                { "attack", fightData.attack + fightData.ext_attack + fightData.bonusAttr[FightData.ATTACK] },
+                { "phyDefend", fightData.phy_defend + fightData.ext_phyDefend + fightData.bonusAttr[FightData.PHYDEFEND] },
                 { "realInjury", fightData.realInjury + fightData.ext_realInjury},
-                { "crit", fightData.crit + fightData.ext_crit + fightData.bonusAttr["crit"] },
-                { "penetrated", fightData.penetrated + fightData.ext_penetrated + fightData.bonusAttr["penetrated"] },
-                { "tenacity", fightData.tenacity + fightData.ext_tenacity +fightData.bonusAttr["tenacity"] },
-                { "hitrate", fightData.hitrate + fightData.ext_hitrate + fightData.bonusAttr["hitrate"] },
-                { "dodge", fightData.dodge + fightData.ext_dodge + fightData.bonusAttr["dodge"] },
-                { "landPhase",  fightData.phaces["landPhase"] + fightData.bonusAttr["landPhase"]},
-                { "firePhase", fightData.phaces["firePhase"] + fightData.bonusAttr["firePhase"] },
-                { "windPhase", fightData.phaces["windPhase"] + fightData.bonusAttr["windPhase"] },
-                { "waterPhase", fightData.phaces["waterPhase"] + fightData.bonusAttr["waterPhase"] },
-                { "landResistance", fightData.phaces["landResistance"] + fightData.bonusAttr["landResistance"] },
-                { "fireResistance", fightData.phaces["fireResistance"] + fightData.bonusAttr["fireResistance"] },
-                { "windResistance", fightData.phaces["windResistance"] + fightData.bonusAttr["windResistance"] },
-                { "waterResistance", fightData.phaces["waterResistance"] + fightData.bonusAttr["waterResistance"] }
+                { "crit", fightData.crit + fightData.ext_crit + fightData.bonusAttr[FightData.CRIT] },
+                { "penetrated", fightData.penetrated + fightData.ext_penetrated + fightData.bonusAttr[FightData.PENETRATED] },
+                { "tenacity", fightData.tenacity + fightData.ext_tenacity +fightData.bonusAttr[FightData.TENACITY] },
+                { "hitrate", fightData.hitrate + fightData.ext_hitrate + fightData.bonusAttr[FightData.HITRATE] },
+                { "dodge", fightData.dodge + fightData.ext_dodge + fightData.bonusAttr[FightData.DODGE] },
+                { "landPhase",  fightData.phaces[FightData.LANDPHASE] + fightData.bonusAttr[FightData.LANDPHASE]},
+                { "firePhase", fightData.phaces[FightData.FIREPHASE] + fightData.bonusAttr[FightData.FIREPHASE] },
+                { "windPhase", fightData.phaces[FightData.WINDPHASE] + fightData.bonusAttr[FightData.WINDPHASE] },
+                { "waterPhase", fightData.phaces[FightData.WATERPHASE] + fightData.bonusAttr[FightData.WATERPHASE] },
+                { "landResistance", fightData.phaces[FightData.LANDRESISTANCE] + fightData.bonusAttr[FightData.LANDRESISTANCE] },
+                { "fireResistance", fightData.phaces[FightData.FIRERESISTANCE] + fightData.bonusAttr[FightData.FIRERESISTANCE] },
+                { "windResistance", fightData.phaces[FightData.WINDRESISTANCE] + fightData.bonusAttr[FightData.WINDRESISTANCE] },
+                { "waterResistance", fightData.phaces[FightData.WATERRESISTANCE] + fightData.bonusAttr[FightData.WATERRESISTANCE] }
         };
 
         // Each attribute's formula has the level substituted and is then evaluated to a
@@ -681,9 +679,7 @@ public class BackPackDlg : DlgBehaviour
     GameObject OnCreateItem()
     {
         var go = LoadPrefab("ItemBox");
-        var obj = Instantiate(go);
-
-        return obj;
+        return Instantiate(go);
     }
 
     void OnDisposeItem(GameObject go)
