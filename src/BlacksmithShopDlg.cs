@@ -51,9 +51,6 @@ public class BlacksmithShopDlg : DlgBehaviour {
     public Transform WaitingItemPanel;
     public Transform StrengthItemPanel;
 
-    public BlacksmithShopDlg() {
-	}
-
     protected override DlgBehaviour.MaskType GetMaskType()
     {
         return DlgBehaviour.MaskType.All;
@@ -291,8 +288,8 @@ public class BlacksmithShopDlg : DlgBehaviour {
     /// </summary>
     int CompareByPos(Dbase x, Dbase y)
     {
-        int itemPox1 = int.Parse(x.QueryString("position"));
-        return int.Parse(y.QueryString("position")).CompareTo(itemPox1);
+        int xPos = int.Parse(x.QueryString("position"));
+        return int.Parse(y.QueryString("position")).CompareTo(xPos);
     }
 
     void RefreshBodyEquip()
@@ -302,11 +299,11 @@ public class BlacksmithShopDlg : DlgBehaviour {
         // player's equipment.
         if (SweeperMgr.Instance.IsPlaying)
         {
-            equips = (Dictionary<string, object>) Player.Curr.ChapterData.Equips;
+            equips = Player.Curr.ChapterData.Equips;
         }
         else
         {
-            equips = (Dictionary <string,object>) Player.Curr.Equipments.GetReadOnlyDbase();
+            equips = Player.Curr.Equipments.GetReadOnlyDbase();
         }
         if (equips == null) return;
         bool isBag = false;
@@ -396,7 +393,7 @@ public class BlacksmithShopDlg : DlgBehaviour {
     /// </summary>
     string GetEquipPanelIndex(int type,out int index)
     {
-        string index2=string.Empty;
+        string equipPanel=string.Empty;
         index = -1;
 
         foreach (var pos in posDict)
@@ -405,13 +402,13 @@ public class BlacksmithShopDlg : DlgBehaviour {
             {
                 if (typeVal.Value == type)
                 {
-                    index2 = pos.Key;
+                    equipPanel = pos.Key;
                     index = typeVal.Key;
-                    return index2;
+                    return equipPanel;
                 }
             }
         }
-        return index2;
+        return equipPanel;
     }
 
     void RefreshStrengthContetn(Dbase info=null)
@@ -517,8 +514,6 @@ public class BlacksmithShopDlg : DlgBehaviour {
             {"quality",quality }
         };
 
-        EventTriggerListener triggerListener = WItemImage.GetComponent<EventTriggerListener>();
-
         // This runs before the refreshes below so the cost label is current whenever the success
         // rate or an upgrade reads it.
         RefreshCost(strengthLevel);
@@ -551,7 +546,6 @@ public class BlacksmithShopDlg : DlgBehaviour {
 		    {"position",position },
 		    {"quality",quality }
 		};
-		EventTriggerListener triggerListener = SItemImage.GetComponent<EventTriggerListener>();
 
 		RefreshBodyEquip();
         RefreshBagItem(scrollRect.verticalNormalizedPosition);
@@ -610,11 +604,11 @@ public class BlacksmithShopDlg : DlgBehaviour {
         {
             if (!string.IsNullOrEmpty(str))
             {
-                string[] arr2 = str.Split('/');
+                string[] attr = str.Split('/');
                 // Each entry is "key/base"; the value grows linearly with level, so base 50 at
                 // level 2 is 50 * (1 + 2*STRENGTHLEVELADD), truncated to an int.
-                int sum = (int) (int.Parse(arr2[1]) * (1 + strengthLevel*Utils.STRENGTHLEVELADD));
-                string valueText = string.Format("{0}:+{1}\n", EquipmentMgr.NameDict[arr2[0]], sum);
+                int sum = (int) (int.Parse(attr[1]) * (1 + strengthLevel*Utils.STRENGTHLEVELADD));
+                string valueText = string.Format("{0}:+{1}\n", EquipmentMgr.NameDict[attr[0]], sum);
                 val += valueText;
             }
         }
@@ -665,8 +659,7 @@ public class BlacksmithShopDlg : DlgBehaviour {
     GameObject OnCreateEquip()
     {
         GameObject prefab = LoadPrefab("ItemBox");
-        GameObject copy = GameObject.Instantiate(prefab);
-        return copy;
+        return GameObject.Instantiate(prefab);
     }
 
     void OnDisposeItem(GameObject go)
