@@ -46,7 +46,6 @@ public class ShopDlg : DlgBehaviour {
         SellButton = GetOutlet<Button>("SellButton");
         PriceValueText = GetOutlet<Text>("PriceValueText");
         WaitingListView = GetOutlet<Transform>("WaitingListView");
-        SellButton = GetOutlet<Button>("SellButton");
         OneSaleButton = GetOutlet<Button>("OneSaleButton");
         CoinText = GetOutlet<Text>("CoinText");
 
@@ -128,12 +127,12 @@ public class ShopDlg : DlgBehaviour {
         System.Action action = () => {
             var sellCoin = 0;
             foreach (var key in keyList) {
-                var prop0 = PlayerMgr.Instance.FindPropByPosition(key);
-                var amount0 = prop0.QueryInt("amount");
-                var classId = prop0.QueryString("classId");
-                var sp0 = ItemsMgr.Instance.GetItemSellPrice(classId) * Utils.SHOPEQUIPMENGTSELL[prop0.QueryDbase("extre").QueryInt("quality")];
-                PlayerMgr.Instance.UseItem(key, amount0);
-                sellCoin += sp0 * amount0;
+                var prop = PlayerMgr.Instance.FindPropByPosition(key);
+                var amount = prop.QueryInt("amount");
+                var classId = prop.QueryString("classId");
+                var sellPrice = ItemsMgr.Instance.GetItemSellPrice(classId) * Utils.SHOPEQUIPMENGTSELL[prop.QueryDbase("extre").QueryInt("quality")];
+                PlayerMgr.Instance.UseItem(key, amount);
+                sellCoin += sellPrice * amount;
             }
             var bonusDb = new Dbase(new object[] { "type", "money", "num", sellCoin });
             BonusMgr.Instance.DoBonus(Player.Curr, bonusDb, string.Empty);
@@ -373,11 +372,11 @@ public class ShopDlg : DlgBehaviour {
             if (waitingSell.TryGetValue(i, out position)) {
                 var sellProp = PlayerMgr.Instance.FindPropByPosition(position);
                 var classId = sellProp.QueryString("classId");
-                var extre0 = sellProp.QueryDbase("extre");
+                var extreDb = sellProp.QueryDbase("extre");
                 var quality = 0;
                 var sellPrice = 0;
-                if (extre0 != null) {
-                    quality = extre0.QueryInt("quality");
+                if (extreDb != null) {
+                    quality = extreDb.QueryInt("quality");
                 }
                 // Quality above 0 multiplies the base price by the table entry for that quality,
                 // e.g. base 10 with a multiplier of 3 gives 30 per unit; quality 0 uses the base
@@ -402,8 +401,7 @@ public class ShopDlg : DlgBehaviour {
         // Returns the lowest free slot index, or -1 when all five are taken.
         int index = -1;
         for (int i = 0; i < 5; i++) {
-            bool result = (!waitingSell.ContainsKey(i));
-            if (result) {
+            if (!waitingSell.ContainsKey(i)) {
                 index = i;
                 break;
             }
@@ -414,20 +412,17 @@ public class ShopDlg : DlgBehaviour {
 
     private GameObject OnCreateSellItem() {
         var original = LoadPrefab("SellItemBox");
-        var go = GameObject.Instantiate(original) as GameObject;
-        return go;
+        return GameObject.Instantiate(original);
     }
 
     private GameObject OnCreateWaitingItem() {
         var original = LoadPrefab("WaitingSellBox");
-        var go = GameObject.Instantiate(original) as GameObject;
-        return go;
+        return GameObject.Instantiate(original);
     }
 
     private GameObject OnCreateItem() {
         var original = LoadPrefab("ItemBox");
-        var go = GameObject.Instantiate(original) as GameObject;
-        return go;
+        return GameObject.Instantiate(original);
     }
 
     private void OnDisposeItem(GameObject go) {
@@ -436,7 +431,7 @@ public class ShopDlg : DlgBehaviour {
 
     private string OnGetName(System.Object obj) {
         var data = (Dbase)obj;
-        return (string)data.QueryString("classId");
+        return data.QueryString("classId");
     }
 
     private void OnRefreshSellData(GameObject go, System.Object data) {
