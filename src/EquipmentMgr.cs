@@ -186,12 +186,12 @@ public class EquipmentMgr
 
         // The quality's numeric value is the number of extra attributes rolled.
         int n = (int)quality;
-        string[] arr = new string[n];
+        string[] extreAttrs = new string[n];
         for (int i = 0; i < n; i++)
         {
             // Draws are independent, so the same attribute can be picked more than once and appear
             // twice in extreAttributes.
-            arr[i] = GetSelect(attributes, random);
+            extreAttrs[i] = GetSelect(attributes, random);
         }
         //生成基础属性
         string attrs = GenerateBaseAttribute(type, quality, level, random);
@@ -208,7 +208,7 @@ public class EquipmentMgr
             dataDb.Add("masteryAttributes", GenerateMasteryAttr(attrs));
         }
         string attr = string.Empty;
-        foreach (var str in arr)
+        foreach (var str in extreAttrs)
         {
             Dbase db = GetFormula(type, str);
             string formulaStr = db.QueryString("formula");
@@ -221,10 +221,10 @@ public class EquipmentMgr
             formulaStr = Utils.FormulaReplace(level, formulaStr);
             double attrValue = double.Parse(Utils.Evaluator.Eval(formulaStr).ToString());
             //拿到随机数  生成属性
-            int n1 = random.Next(int.Parse(multiplestr[0]), int.Parse(multiplestr[1]));
+            int percent = random.Next(int.Parse(multiplestr[0]), int.Parse(multiplestr[1]));
             // The product is truncated to int before dividing by 100, so the division is integer:
             // formula 40 with roll 85 gives 3400 / 100 = 34.
-            attrValue = (int)(attrValue * n1) / MAXQWEIGHT;
+            attrValue = (int)(attrValue * percent) / MAXQWEIGHT;
             // Very small results round to 0, for example 1 * 50 / 100, and are raised to 1 so
             // every rolled attribute counts.
             if (attrValue == 0)
@@ -258,10 +258,10 @@ public class EquipmentMgr
             string[] multiplestr = db.QueryString("multiple").Split('/');
             double attrValue = double.Parse(Utils.Evaluator.Eval(formulaStr).ToString());
             //拿到随机数  生成属性
-            int n = random.Next(int.Parse(multiplestr[0]), int.Parse(multiplestr[1]));
+            int percent = random.Next(int.Parse(multiplestr[0]), int.Parse(multiplestr[1]));
             // Same integer scaling as the extra attributes: formula 40 with roll 85 gives 34, and
             // a result of 0 becomes 1.
-            attrValue = (int)(attrValue * n) / MAXQWEIGHT;
+            attrValue = (int)(attrValue * percent) / MAXQWEIGHT;
             if (attrValue == 0)
             {
                 attrValue = 1;
@@ -546,11 +546,10 @@ public class EquipmentMgr
             Entity entivity = Player.Curr.Equipments.Query(position);
             if (entivity != null)
             {
-                obj = ((DataObject)entivity).GetReadOnlyDbase();
+                obj = entivity.GetReadOnlyDbase();
             }
         }
-        Dbase equipInfo = (Dbase)obj;
-        return equipInfo;
+        return (Dbase)obj;
     }
 
     public static string GetQualityImage(int quality)
