@@ -129,10 +129,10 @@ public class EquipTipsDlg : DlgBehaviour
         // Both compare strings come back empty when the item is equipped, so the left panel then
         // shows "无".
         GetCompareString(out leftText, out rightText);
-        CompareContent0.text = string.IsNullOrEmpty(leftText) ? "无" : leftText;
+        CompareContent0.text = string.IsNullOrEmpty(leftText) ? Utils.NONESTRING : leftText;
         CompareContent1.text = string.IsNullOrEmpty(rightText) ? string.Empty : rightText;
 
-        string imageName = isLock ? "suoa" : "suob";
+        string imageName = isLock ? Utils.LOCKIMAGE : Utils.UNLOCKIMAGE;
         LockBotton.GetComponent<Image>().sprite = SpriteAtlasMgr.Instance.GetSprite(imageName);
         // Listeners are added, not replaced, so each call of RefreshDlg adds another handler to
         // UseButton.
@@ -147,12 +147,12 @@ public class EquipTipsDlg : DlgBehaviour
         {
             if (isEquip)
             {
-                UseText.text = "卸下";
+                UseText.text = Utils.TACKOFF;
                 UseButton.onClick.AddListener(OnTakeOff);
             }
             else
             {
-                UseText.text = "穿戴";
+                UseText.text = Utils.TAKEUP;
                 UseButton.onClick.AddListener(OnTakeUp);
             }
         }
@@ -189,8 +189,8 @@ public class EquipTipsDlg : DlgBehaviour
 
         string contentText = string.Empty;
         // Only base attributes show a strength bonus; extra attributes pass no strength level.
-        contentText += GetAttributeString(baseAttrs, "<color=291807FF>{0}</color>", equipInfo.QueryInt("strengthLevel"));
-        contentText += GetAttributeString(extreAttrs, "<color=0D404BFF>{0}</color>");
+        contentText += GetAttributeString(baseAttrs, Utils.BROWNSTRING, equipInfo.QueryInt("strengthLevel"));
+        contentText += GetAttributeString(extreAttrs, Utils.BLUESTRING2);
         return contentText;
     }
 
@@ -223,7 +223,7 @@ public class EquipTipsDlg : DlgBehaviour
                     int add = (int)(strengthLevel * Utils.STRENGTHLEVELADD * attrNum);
                     // The "{1,-4}" pad left-aligns the value in four characters so the bonus text
                     // lines up.
-                    attrAdd = string.Format("<color=10420AFF>{0}</color>", string.Format("\t(强化+{0})", add));
+                    attrAdd = string.Format(Utils.GREENSTRING, string.Format("\t(强化+{0})", add));
                 }
                 attributes += string.Format(colorStr,
                     string.Format("{0}+{1,-4}{2}",
@@ -257,15 +257,15 @@ public class EquipTipsDlg : DlgBehaviour
             // Positive differences show green with "+"; negative ones show dark red. Zero
             // differences are never present, since GetEquipCompare drops them.
             if (kv.Value > 0)
-                valueStr = string.Format("<color=10420AFF>{0}</color>", string.Format(kv.Value > 0 ? "+{0}" : "{0}", kv.Value));
+                valueStr = string.Format(Utils.GREENSTRING, string.Format(kv.Value > 0 ? "+{0}" : "{0}", kv.Value));
             else
-                valueStr = string.Format("<color=8B0303FF>{0}</color>", string.Format(kv.Value > 0 ? "+{0}" : "{0}", kv.Value));
+                valueStr = string.Format(Utils.REDSTRING, string.Format(kv.Value > 0 ? "+{0}" : "{0}", kv.Value));
 
             // Entries alternate between columns: even indexes go left, odd indexes go right.
             if (index % 2 == 0)
-                left += string.Format("{0}{1}\n", string.Format("<color=291807FF>{0}</color>", EquipmentMgr.NameDict[kv.Key]), valueStr);
+                left += string.Format("{0}{1}\n", string.Format(Utils.BROWNSTRING, EquipmentMgr.NameDict[kv.Key]), valueStr);
             else
-                right += string.Format("{0}{1}\n", string.Format("<color=291807FF>{0}</color>", EquipmentMgr.NameDict[kv.Key]), valueStr);
+                right += string.Format("{0}{1}\n", string.Format(Utils.BROWNSTRING, EquipmentMgr.NameDict[kv.Key]), valueStr);
 
             index++;
         }
