@@ -103,11 +103,11 @@ public class MenuDlg : DlgBehaviour
         InventoryButton.onClick.AddListener(ExpandInventory);
         LifeButton.onClick.AddListener(()=> 
         {
-            UseRecaverItem("10008");
+            UseRecaverItem(Utils.BLOOD_CLASS_ID);
         });
         ManaButton.onClick.AddListener(() =>
         {
-            UseRecaverItem("10009");
+            UseRecaverItem(Utils.MANA_CLASS_ID);
         });
 
         // Reward pickups are parented to this holder so Cleanup can destroy any that are still in
@@ -173,9 +173,9 @@ public class MenuDlg : DlgBehaviour
 
         // Extra height in a 1280-tall reference: at 2:1 this is 2561, giving a mask height of
         // 2561-1280+1120 = 2401.
-        int howManyPartner = (int)(Math.Ceiling(currScale*1280) + 1);
+        int scaledHeight = (int)(Math.Ceiling(currScale*1280) + 1);
         RectTransform maskRect = GetOutlet<Image>("MapMask").transform as RectTransform;
-        maskRect.sizeDelta = new Vector2(720, howManyPartner - 1280 + 1120);
+        maskRect.sizeDelta = new Vector2(720, scaledHeight - 1280 + 1120);
 
     }
 
@@ -267,7 +267,7 @@ public class MenuDlg : DlgBehaviour
         FightData currData = PlayerMgr.Instance.fightData;
 
         // Only max life adds bonusAttr; max mana below has no matching term.
-        int maxLife = currData.max_life + currData.ext_maxLife + currData.bonusAttr["maxLife"];
+        int maxLife = currData.max_life + currData.ext_maxLife + currData.bonusAttr[FightData.MAXLIFE];
         LifeImage.fillAmount = (currData.life*1f)/(maxLife*1f);
         LifeValueText.text = string.Format("{0}/{1}", currData.life, maxLife);
 
@@ -286,8 +286,8 @@ public class MenuDlg : DlgBehaviour
     {
         // These ids are the same ones the life and mana buttons use and the ones DoDirectBonus
         // switches on.
-        int bloodRecoverNumber = PlayerMgr.Instance.GetItemCount("10008");
-        int manaRecoverNumber = PlayerMgr.Instance.GetItemCount("10009");
+        int bloodRecoverNumber = PlayerMgr.Instance.GetItemCount(Utils.BLOOD_CLASS_ID);
+        int manaRecoverNumber = PlayerMgr.Instance.GetItemCount(Utils.MANA_CLASS_ID);
         LifeAmountText.text = bloodRecoverNumber.ToString();
         ManaAmountText.text = manaRecoverNumber.ToString();
     }
@@ -452,23 +452,23 @@ public class MenuDlg : DlgBehaviour
 
         switch (classId)
         {
-            case "10008":
+            case Utils.BLOOD_CLASS_ID:
                 particleObj = CombatMagic.PlayOnce("Bloodrecovery", posInWorld, true);
                 BonuesAnimator(LifeValueText, classId);
                 break;
-            case "10009":
+            case Utils.MANA_CLASS_ID:
                 particleObj = CombatMagic.PlayOnce("Backblue", posInWorld, true);
                 BonuesAnimator(ManaValueText, classId);
                 break;
-            case "10010":
+            case Utils.EXP_CLASS_ID:
                 particleObj = CombatMagic.PlayOnce("Effect_nengliangqiequ", posInWorld, false);
 
                 //计算经验值
                 int count = RandomEx.Instance.Next(Utils.COVERSTONEEXP[0], Utils.COVERSTONEEXP[1]) * SweeperMgr.Instance.Level * SweeperMgr.Instance.ChapterID;
                 Dbase RewardData = Utils.GetBonusExp(count);
                 BonusMgr.Instance.DoBonus(Player.Curr, RewardData, string.Empty);
-                string id = Utils.FormateNumber(RewardData.QueryInt("num"));
-                DropLifeBehaviour.Create(string.Format("Exp+{0}",id), HeadButton.transform.position, 2, DropTextType.EXP, true, false);
+                string expText = Utils.FormateNumber(RewardData.QueryInt("num"));
+                DropLifeBehaviour.Create(string.Format("Exp+{0}",expText), HeadButton.transform.position, 2, DropTextType.EXP, true, false);
                 break;
             default:
 
