@@ -63,7 +63,7 @@ public class PropTipsDlg : DlgBehaviour
         if (IconImage != null)
         {
             //品质绘制
-            IconImage.sprite = SpriteAtlasMgr.Instance.GetSprite(EquipmentMgr.GetQualityImage(0));
+            IconImage.sprite = SpriteAtlasMgr.Instance.GetSprite(EquipmentMgr.GetQualityImage(Utils.COMMONQUALITY));
         }
 
         if (NameText != null)
@@ -128,7 +128,7 @@ public class PropTipsDlg : DlgBehaviour
 
             SweeperMgr.Instance.ShowItemRange(classId);
         }
-        else if(classId == "10008" || classId == "10009" || classId == "10011" || classId == "10012")
+        else if(classId == Utils.BLOOD_CLASS_ID || classId == Utils.MANA_CLASS_ID || classId == Utils.SAVE_CLASS_ID || classId == Utils.DODGE_CLASS_ID)
         {
             Close();
 
@@ -151,13 +151,12 @@ public class PropTipsDlg : DlgBehaviour
         Close();
 
         // Id 10006 cannot be sold, and a tip says so.
-        if (classId.Equals("10006"))
+        if (classId.Equals(Utils.KEY_CLASS_ID))
         {
             TipsMgr.Instance.ShowSmallTip("钥匙不可出售");
             return;
         }
 
-        var backPackDlg = DlgMgr.Instance.GetDialog("BackPackDlg") as BackPackDlg;
         // The whole stack is sold at once; with a sell price of 5 and 3 items held, the player
         // gets 15 gold and all 3 leave the bag.
         int count = PlayerMgr.Instance.GetItemCount(classId);
