@@ -17,7 +17,6 @@ public class EggListDlg : DlgBehaviour
         EggsPanel = GetOutlet<Transform>("EggsPanel");
 
         // Each entry in EggsDict gets one box, in dictionary order.
-        int count = ItemsMgr.Instance.EggsDict.Count;
         foreach (KeyValuePair<string, Dbase> kv in ItemsMgr.Instance.EggsDict)
         {
             GameObject eggBox = CreateEggBox(kv.Value);

@@ -174,7 +174,6 @@ public class SellItemBoxCtrl : MonoBehaviour
         if (extreDb != null)
         {
             int quality = extreDb.QueryInt("quality");
-            int level = extreDb.QueryInt("level");
             return Utils.SHOPEQUIPMENGTSELL[quality] * ItemsMgr.Instance.GetItemBuyPrice(classId);
         }
         else if (Utils.StringIsNumber(priceText.text))

@@ -82,7 +82,7 @@ public class WaitingSellBoxCtrl : MonoBehaviour
 
         ShopDlg sellDlg = (ShopDlg)DlgMgr.Instance.GetDialog("ShopDlg");
 
-        int num = int.Parse(this.amountText.text);
+        int amount = int.Parse(this.amountText.text);
         // Color takes 0..1 values, so 255 clamps to white; alpha 0 hides the emptied slot.
         this.spriteImage.color = new Color(255, 255, 255, 0);
         this.amountText.text = string.Empty;
