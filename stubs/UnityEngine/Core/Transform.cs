@@ -80,8 +80,8 @@ namespace UnityEngine
 
         private void MoveInSiblings(bool first)
         {
-            IList list = parentT != null ? (IList)parentT.children : EngineLoop.sceneRoots;
-            object item = parentT != null ? (object)this : gameObject;
+            IList list = parentT != null ? parentT.children : EngineLoop.sceneRoots;
+            object item = parentT != null ? this : gameObject;
             if (!list.Contains(item)) return;
             list.Remove(item);
             if (first) list.Insert(0, item); else list.Add(item);
