@@ -55,7 +55,7 @@ public class BackPackTests
         int life = fd.life;
         play.Do("click UIButtomCanvas/MenuDlg/Top/HeadButton");
         play.Do(Bag + "10008");
-        string screen = play.Do("click UICanvas/PropTipsDlg/UseButton");
+        play.Do("click UICanvas/PropTipsDlg/UseButton");
         Assert.Equal(life + 300, fd.life);
         Assert.Equal(0, PlayerMgr.Instance.GetItemCount("10008"));
         play.Do("click UICanvas/BackPackDlg/UIMask");

@@ -139,7 +139,7 @@ public class FightTests
         var play = new Play();
         play.StartRun();
         var me = PlayerMgr.Instance.fightData;
-        var m = Fight(play, s => 0, 100000);
+        Fight(play, s => 0, 100000);
         int mana = me.mana;
         play.Do(Skill1);
         Assert.Equal(mana - 20, me.mana);

@@ -67,7 +67,7 @@ public class StartTests
     }
     static void SecondStartBody()
     {
-        var play = new Play(SecondStartData);
+        new Play(SecondStartData);
         Assert.Equal(75, Player.Curr.Profile.Money);
         Assert.IsType<int>(PlayerMgr.Instance.FindPropByClassId("10008")["amount"]);
         Assert.Equal(2, PlayerMgr.Instance.GetItemCount("10008"));
