@@ -67,7 +67,7 @@ public class ChatViewCtrl : MonoBehaviour
 		int allItemCount = ItemCount + ShowCount;
 		for(int i = 0; i < allItemCount; i++)
 		{
-			GameObject chatItem = GameObject.Instantiate(chatItemPrefab) as GameObject;
+			GameObject chatItem = GameObject.Instantiate(chatItemPrefab);
 			chatItem.transform.SetParent(content.transform,false);
 			ChatViewItem viewItem = new ChatViewItem (chatItem);
 			unUsedItemList.AddLast(viewItem);

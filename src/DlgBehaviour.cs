@@ -126,7 +126,7 @@ public class DlgBehaviour : MonoBehaviour
         //加载预设遮罩
         var go = Resources.Load("prefabs/UIMask") as GameObject;
         //克隆一个新的
-        var clone = UnityEngine.Object.Instantiate(go) as GameObject;
+        var clone = UnityEngine.Object.Instantiate(go);
         // Passing false keeps the mask prefab's local layout instead of its world placement.
         clone.transform.SetParent(transform,false);
         clone.transform.localPosition = new Vector3(0, 0, 0);
@@ -283,7 +283,7 @@ public class DlgBehaviour : MonoBehaviour
     /// </summary>
     public Vector3 GetDlgPosition(Transform transform)
     {
-        Vector2 screenPosition = (Vector2)RectTransformUtility.WorldToScreenPoint(GameRoot.Instance.UICamera, transform.position);
+        Vector2 screenPosition = RectTransformUtility.WorldToScreenPoint(GameRoot.Instance.UICamera, transform.position);
 
         Vector2 pivotWin;
         //屏幕坐标为世界坐标转换后的屏幕坐标，局部坐标为屏幕转换后的局部坐标

@@ -37,7 +37,7 @@ public abstract class PrefabInstance : MonoBehaviour
         // runtime, while in edit mode it needs DestroyImmediate.
         this.UnloadPrincipal();
         GameObject asset = Resources.Load(this.GetAssetRoot() + "/" + this.prefabPath) as GameObject;
-        this.principal = asset != null ? (GameObject)GameObject.Instantiate(asset) : null;
+        this.principal = asset != null ? GameObject.Instantiate(asset) : null;
         if (this.principal)
         {
             // worldPositionStays is false so the prefab keeps its own local transform under this

@@ -21,7 +21,7 @@ public class UITabButton : MonoBehaviour
         m_init = true;
         if (null == this.m_text)
         {
-            this.m_text = this.GetComponentInChildren<Text>() as Text;
+            this.m_text = this.GetComponentInChildren<Text>();
         }
     }
 
