@@ -24,16 +24,16 @@ public class ChatViewItemCtrl : MonoBehaviour
 		// Content must be "TestChatString" followed by an integer, or parsing throws; the number
 		// mod 5 sets the height 20 to 100, so 7 gives 60.
 		string substr = data.content.Substring("TestChatString".Length);
-		int width = int.Parse (substr) % 5;
-		if (width == 0) {
+		int heightStep = int.Parse (substr) % 5;
+		if (heightStep == 0) {
 			data.height = 20;
-		} else if (width == 1) {
+		} else if (heightStep == 1) {
 			data.height = 40;
-		} else if (width == 2) {
+		} else if (heightStep == 2) {
 			data.height = 60;
-		} else if (width == 3) {
+		} else if (heightStep == 3) {
 			data.height = 80;
-		} else if (width == 4) {
+		} else if (heightStep == 4) {
 			data.height = 100;
 		}
 	}

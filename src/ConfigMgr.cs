@@ -43,13 +43,13 @@ public class ConfigMgr
     /// </summary>
     public Dictionary<string, T> ReadJson<T>(string path, string key = "classId") where T:Dbase
     {
-        var array =  this.ReadJson<T[]>(path);
-        if (array == null)
+        var rows =  this.ReadJson<T[]>(path);
+        if (rows == null)
             return null;
 
         var dict = new Dictionary<string, T>();
 
-        foreach (var one in array) {
+        foreach (var one in rows) {
             dict.Add(one.QueryString(key), one);
         }
 

@@ -19,7 +19,7 @@ public class DataObjectItemCtrl : MonoBehaviour
 	{
 		// This local hides the classId field, so the field is never set here.
 		string classId = data.Index;
-		int num = data.Get<int>("amount");
+		int amount = data.Get<int>("amount");
 		Sprite targetSprite = SpriteAtlasMgr.Instance.GetSprite(classId);
 		// If the sprite is not found, the old sprite stays; amount is read as an int.
 		if (targetSprite != null && spriteImage != null)
@@ -28,7 +28,7 @@ public class DataObjectItemCtrl : MonoBehaviour
 		}
 		if (amountText != null)
 		{
-			amountText.text = num.ToString();
+			amountText.text = amount.ToString();
 		}
 	}
 }

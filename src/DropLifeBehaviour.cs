@@ -242,8 +242,8 @@ public class DropLifeBehaviour : MonoBehaviour
         
         var prefab = Resources.Load("animators/CombatEffects/DropLifeRichText") as GameObject;
         var dropLifeObject = Instantiate(prefab);
-        var DragonLife = dropLifeObject.GetComponent<DropLifeBehaviour>();
-        DragonLife.Init(amount, worldPosition, speed, isPlayer, isPhase, dropType);
+        var dropLife = dropLifeObject.GetComponent<DropLifeBehaviour>();
+        dropLife.Init(amount, worldPosition, speed, isPlayer, isPhase, dropType);
         return;
     }
 

@@ -32,9 +32,9 @@ public class LowBloodWarningDlg : DlgBehaviour
             return;
         // Height grows by the extra design height above 1280. For 2340×1080, the ratio is 2.1667
         // and ceil(2773.3)+1 = 2775, so the height is 2775 - 1280 + 1120 = 2615.
-        int maskWidth = (int)(System.Math.Ceiling(1280 * whScale) + 1);
+        int maskHeight = (int)(System.Math.Ceiling(1280 * whScale) + 1);
         RectTransform rtf = LowBloodMask.transform as RectTransform;
-        rtf.sizeDelta = new Vector2(720, maskWidth - 1280 + 1120);
+        rtf.sizeDelta = new Vector2(720, maskHeight - 1280 + 1120);
     }
 
     //刷新低血量警告的显示

@@ -116,10 +116,10 @@ public abstract class ObjectPool<T>
 
     public virtual void DestroyAll()
     {
-        var typedPools1 = GetTypedPools();
-        if (typedPools1 != null)
+        var typedPools = GetTypedPools();
+        if (typedPools != null)
         {
-            foreach (GameObject[] goArr in typedPools1.Values)
+            foreach (GameObject[] goArr in typedPools.Values)
             {
                 foreach (GameObject go in goArr)
                 {
@@ -127,7 +127,7 @@ public abstract class ObjectPool<T>
                         DestroyFunc(go);
                 }
             }
-            typedPools1.Clear();
+            typedPools.Clear();
         }
     }
 
