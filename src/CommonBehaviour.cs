@@ -21,8 +21,8 @@ public class CommonBehaviour : StoneBehaviour
         switch (State)
         {
             case StoneState.DESTORY: Map.SetFindPathScore(Pos, 3); break;
-            case StoneState.COVERED: Map.SetFindPathScore(Pos, 3); break;
-            case StoneState.UNCOVER: Map.SetFindPathScore(Pos, 90); break;
+            case StoneState.COVERED: Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE); break;
+            case StoneState.UNCOVER: Map.SetFindPathScore(Pos, Utils.UNCOVER_FIND_PATH_SCORE); break;
         }
     }
 

@@ -58,32 +58,32 @@ public class HelpDlg : DlgBehaviour
         PickUpButton = GetOutlet<Button>("PickUpButton");
         PickUpButton.onClick.AddListener(() =>
         {
-            GiveProp("10002");
+            GiveProp(Utils.BOMB_CLASS_ID);
         });
         MapButton = GetOutlet<Button>("MapButton");
         MapButton.onClick.AddListener(() =>
         {
-            GiveProp("10001");
+            GiveProp(Utils.MAP_CLASS_ID);
         });
         BloodButton = GetOutlet<Button>("BloodButton");
         BloodButton.onClick.AddListener(() =>
         {
-            GiveProp("10008");
+            GiveProp(Utils.BLOOD_CLASS_ID);
         });
         ManaButton = GetOutlet<Button>("ManaButton");
         ManaButton.onClick.AddListener(() =>
         {
-            GiveProp("10009");
+            GiveProp(Utils.MANA_CLASS_ID);
         });
         SaveButton = GetOutlet<Button>("SaveButton");
         SaveButton.onClick.AddListener(() =>
         {
-            GiveProp("10011");
+            GiveProp(Utils.SAVE_CLASS_ID);
         });
         DodgeButton = GetOutlet<Button>("DodgeButton");
         DodgeButton.onClick.AddListener(() =>
         {
-            GiveProp("10012");
+            GiveProp(Utils.DODGE_CLASS_ID);
         });
     }
 
@@ -136,7 +136,7 @@ public class HelpDlg : DlgBehaviour
         // Each prop grant also grants 10 of item 10006.
         Dbase bonusProp = Utils.GetBonusByKey(classId, 10);
         BonusMgr.Instance.DoBonus(Player.Curr, bonusProp, string.Empty);
-        bonusProp = Utils.GetBonusByKey("10006", 10);
+        bonusProp = Utils.GetBonusByKey(Utils.KEY_CLASS_ID, 10);
         BonusMgr.Instance.DoBonus(Player.Curr, bonusProp, string.Empty);
     }
 

@@ -27,7 +27,7 @@ public class LowBloodWarningDlg : DlgBehaviour
         // Only screens taller than the 1280:720 design ratio resize the mask; wider or equal
         // screens keep the prefab size.
         float whScale = 1f * Screen.height / Screen.width;
-        float designWHScale = 1280f / 720f;
+        float designWHScale = Utils.RefSceenHeight / Utils.RefSceenWidth;
         if (whScale <= designWHScale)
             return;
         // Height grows by the extra design height above 1280. For 2340×1080, the ratio is 2.1667
