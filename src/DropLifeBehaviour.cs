@@ -221,8 +221,7 @@ public class DropLifeBehaviour : MonoBehaviour
     {
         MPos fightPos = FightMgr.Instance.fightPos;
         // The text falls away from the hero: if the hero is right of the fight cell it goes LEFT.
-        GDirection dropDirection = SweeperMgr.Instance.ManPosition.x > fightPos.x ? GDirection.LEFT : GDirection.RIGHT;
-        return dropDirection;
+        return SweeperMgr.Instance.ManPosition.x > fightPos.x ? GDirection.LEFT : GDirection.RIGHT;
     }
 
     /// <summary>
