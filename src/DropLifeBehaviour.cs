@@ -221,8 +221,7 @@ public class DropLifeBehaviour : MonoBehaviour
     {
         MPos fightPos = FightMgr.Instance.fightPos;
         // The text falls away from the hero: if the hero is right of the fight cell it goes LEFT.
-        GDirection dropDirection = SweeperMgr.Instance.ManPosition.x > fightPos.x ? GDirection.LEFT : GDirection.RIGHT;
-        return dropDirection;
+        return SweeperMgr.Instance.ManPosition.x > fightPos.x ? GDirection.LEFT : GDirection.RIGHT;
     }
 
     /// <summary>
@@ -242,8 +241,8 @@ public class DropLifeBehaviour : MonoBehaviour
         
         var prefab = Resources.Load("animators/CombatEffects/DropLifeRichText") as GameObject;
         var dropLifeObject = Instantiate(prefab);
-        var DragonLife = dropLifeObject.GetComponent<DropLifeBehaviour>();
-        DragonLife.Init(amount, worldPosition, speed, isPlayer, isPhase, dropType);
+        var dropLife = dropLifeObject.GetComponent<DropLifeBehaviour>();
+        dropLife.Init(amount, worldPosition, speed, isPlayer, isPhase, dropType);
         return;
     }
 
