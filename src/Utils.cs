@@ -9,8 +9,7 @@ using Mars.Core;
 using DG.Tweening;
 
 /// <summary>
-/// Combat effect ids are kept as strings, and each one is meant to be matched against another id
-/// string. Two effect names share the same value here, so an id lookup cannot tell those two apart.
+/// Combat effect ids are kept as strings, and each one is meant to be matched against another id string.
 /// </summary>
 public static class Utils {
     #region 战斗专用
