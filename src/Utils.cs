@@ -365,7 +365,7 @@ public static class Utils {
             string reverseP = BuildingRPN(s);//获取逆波兰式;
             string sub = string.Empty;
             Stack opeStack = new Stack();
-            double rightStack, leftStack = 0;
+            double rightOperand, leftOperand = 0;
             char p = ' ';
             StringBuilder number = new StringBuilder();
             for (int i = 0; i < reverseP.Length; i++)
@@ -396,7 +396,7 @@ public static class Utils {
                     {
                         // The right operand is popped first because it was pushed last. This keeps
                         // - and / in the right order, so "8-3" gives 5 and not -5.
-                        rightStack = Convert.ToDouble(opeStack.Pop());  //出栈两个数字进行运算  优先压出右边的数，否则-和/运算会出错。
+                        rightOperand = Convert.ToDouble(opeStack.Pop());  //出栈两个数字进行运算  优先压出右边的数，否则-和/运算会出错。
                     }
                     else
                     {
@@ -407,52 +407,52 @@ public static class Utils {
                     }
                     if (opeStack.Count > 0)
                     {
-                        leftStack = Convert.ToDouble(opeStack.Pop());
+                        leftOperand = Convert.ToDouble(opeStack.Pop());
                     }
                     else
                     {
                         // When an operator has only one operand, evaluation stops and that operand
                         // becomes the result.
-                        opeStack.Push(rightStack);
+                        opeStack.Push(rightOperand);
                         break;
                     }
                     switch (p)
                     {
                         case '+':
-                            opeStack.Push(leftStack + rightStack);
+                            opeStack.Push(leftOperand + rightOperand);
                             break;
                         case '-':
-                            opeStack.Push(leftStack - rightStack);
+                            opeStack.Push(leftOperand - rightOperand);
                             break;
                         case '*':
-                            if (rightStack == 0)
+                            if (rightOperand == 0)
                             {
                                 opeStack.Push(0.0);
                             }
                             else
                             {
-                                opeStack.Push(leftStack * rightStack);
+                                opeStack.Push(leftOperand * rightOperand);
                             }
                             break;
                         case '/':
                             // Dividing by zero returns the left operand unchanged instead of
                             // infinity.
-                            if (rightStack == 0)
+                            if (rightOperand == 0)
                             {
-                                opeStack.Push(leftStack / 1);   //遇到错误继续运行
+                                opeStack.Push(leftOperand / 1);   //遇到错误继续运行
                             }
                             else
                             {
-                                opeStack.Push(leftStack / rightStack);
+                                opeStack.Push(leftOperand / rightOperand);
                             }
                             break;
                         case '%':
-                            opeStack.Push(leftStack % rightStack);
+                            opeStack.Push(leftOperand % rightOperand);
                             break;
                         case '^':
-                            if (leftStack > 0)
+                            if (leftOperand > 0)
                             {
-                                opeStack.Push(Math.Pow(leftStack, rightStack));
+                                opeStack.Push(Math.Pow(leftOperand, rightOperand));
                             }
                             break;
                     }
