@@ -661,20 +661,17 @@ public static class Utils {
 
     public static Dbase GetBonusCoin(int count)
     {
-        Dbase attach = new Dbase("type", "money", "num", count);
-        return attach;
+        return new Dbase("type", "money", "num", count);
     }
 
     public static Dbase GetBonusExp(int count)
     {
-        Dbase attach = new Dbase("type", "exp", "num", count);
-        return attach;
+        return new Dbase("type", "exp", "num", count);
     }
 
     public static Dbase GetBonusByKey(string key, int amount = 1)
     {
-        Dbase attach = new Dbase("classId",key,"num",amount, "type", "item");
-        return attach;
+        return new Dbase("classId",key,"num",amount, "type", "item");
     }
 
     public static Dbase GetMonsterKey()
@@ -787,7 +784,7 @@ public static class Utils {
         string equipClassID = EquipmentMgr.Instance.GetClassIdByLevelType(1,EquipType.ARMS);
         Dbase equipementInfo =  EquipmentMgr.Instance.GetcEquipmentInfo(equipClassID);
         Dbase result = EquipmentMgr.Instance.CopyEuipment(equipementInfo);
-        result.Add("quality",0);
+        result.Add("quality",COMMONQUALITY);
         result.Add("mastery",1);
         result.Add("baseAttributes","attack/24");
         result.Add("extreAttributes",string.Empty);
