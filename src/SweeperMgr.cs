@@ -23,7 +23,7 @@ public class SweeperMgr
     public List<Dbase[]> ChapterBonus;
     public int SelectedIndex;//当前选择的章节奖励索引
 
-    public List<string> ItemKeys = new List<string> { "10001", "10002", "10003"};
+    public List<string> ItemKeys = new List<string> { Utils.MAP_CLASS_ID, Utils.BOMB_CLASS_ID, Utils.PACKAKE_CLASS_ID};
     public string[] EquipKeys = new string[] {"10004","10005"};
 
     public PlayerRoot ManBehaviour;
@@ -313,9 +313,9 @@ public class SweeperMgr
 
     private void DoEndLevelBonus()
     {
-        int num = ChapterMgr.Instance.GetLevelExps();
-        Dbase dbase = new Dbase(new object[] { "type", "exp", "num", num });
-        LogMgr.Instance.Debug("通关！获得 {0} 经验", num);
+        int exps = ChapterMgr.Instance.GetLevelExps();
+        Dbase dbase = new Dbase("type", "exp", "num", exps);
+        LogMgr.Instance.Debug("通关！获得 {0} 经验", exps);
         BonusMgr.Instance.DoBonus(Player.Curr, dbase);
     }
 
@@ -353,7 +353,7 @@ public class SweeperMgr
     private void ShowMan(ChapterLevelInfo levelInfo)
     {
         GameObject go = (GameObject)Resources.Load("Chars/Me");
-        GameObject man = (GameObject)GameObject.Instantiate(go);
+        GameObject man = GameObject.Instantiate(go);
         man.name = "Man";
         playerGo = man;
 
@@ -443,9 +443,9 @@ public class SweeperMgr
     {
         // The outer ring of the map is a border, so only tiles from 1 to Width - 2 and from 1 to
         // Height - 2 can show an item target.
-        bool tan = pos.x >= 1 && pos.x <= MapBehaviour.Width - 2;
-        bool shange = pos.y >= 1 && pos.y <= MapBehaviour.Height - 2;
-        return tan && shange;
+        bool insideX = pos.x >= 1 && pos.x <= MapBehaviour.Width - 2;
+        bool insideY = pos.y >= 1 && pos.y <= MapBehaviour.Height - 2;
+        return insideX && insideY;
     }
 
     private void CreateMenuItem(GameObject go, string classId)
@@ -699,7 +699,7 @@ public class SweeperMgr
             int score = MapBehaviour.FindPathScores[pos.x, pos.y];
             // A score of 0 or any score of 90 and above is treated as impassable for the path
             // finder.
-            if (score == 0 || score >= 90)
+            if (score == Utils.UNREACHED_FIND_PATH_SCORE || score >= Utils.UNCOVER_FIND_PATH_SCORE)
             {
                 return false;
             }
@@ -710,8 +710,7 @@ public class SweeperMgr
     public void MagicStone(MPos pos)
     {
         StoneBehaviour stone = MapBehaviour.GetStone(pos);
-        List<string> temp = stone.StoneBuff;
-        foreach (string item in temp)
+        foreach (string item in stone.StoneBuff)
         {
             ScriptMgr.Invoke(item ,pos);
         }
@@ -776,13 +775,13 @@ public class SweeperMgr
         StopAutoWalk();
         // Adjacency is taken before validation, but it is used only after the shop position has
         // passed the validity and reachability check.
-        bool valid = ShopPos.IsNeighbor(ManPosition);
+        bool isNeighbor = ShopPos.IsNeighbor(ManPosition);
         if (!MapBehaviour.IsValidPosition(ShopPos) || !MapBehaviour.IsBlockReachable(ShopPos))
         {
             return;
         }
         
-        if (valid)
+        if (isNeighbor)
         {
             DlgMgr.Instance.OpenDlg("ShopDlg");
             return;
@@ -952,22 +951,22 @@ public class SweeperMgr
             }
         }
 
-        int quality = 0;
+        int quality = Utils.COMMONQUALITY;
 
         // Coins are rolled between the COVERSTONECOIN bounds, then multiplied by level and
         // chapter; a roll of 3 on level 2 of chapter 4 gives 24.
-        if (bonusType.Equals("10007"))
+        if (bonusType.Equals(Utils.COIN_CLASS_ID))
         {
-            int num1 = RandomEx.Instance.Next(Utils.COVERSTONECOIN[0],Utils.COVERSTONECOIN[1]);
-            int num2 = num1 * Instance.Level * Instance.ChapterID;
-            Dbase dbase = Utils.GetBonusCoin(num2);
+            int roll = RandomEx.Instance.Next(Utils.COVERSTONECOIN[0],Utils.COVERSTONECOIN[1]);
+            int coins = roll * Instance.Level * Instance.ChapterID;
+            Dbase dbase = Utils.GetBonusCoin(coins);
             BonusMgr.Instance.DoBonus(Player.Curr, dbase);
             string value = Utils.FormateNumber(dbase.QueryInt("num"));
             DropLifeBehaviour.Create(string.Format("+{0}", value), MenuDlg.Instance.CoinText.transform.position, 2f, DropTextType.MONEY, true, false);
             item.ChangeState(false, false, false);
             return;
         }
-        else if (bonusType.Equals("10005"))
+        else if (bonusType.Equals(Utils.TREASURE_CLASS_ID))
         {
             // Random equipment starts at white quality. The shown icon then uses the equipment's
             // own class ID and quality.
@@ -992,7 +991,7 @@ public class SweeperMgr
     /// <param name="stone"></param>
     /// <param name="classId"></param>
     /// <param name="quality"></param>
-    public void DoBonusPropAnimation(StoneBehaviour stone, string classId,int quality = 0)
+    public void DoBonusPropAnimation(StoneBehaviour stone, string classId,int quality = Utils.COMMONQUALITY)
     {
         Vector3 pos = MapBehaviour .GetStone(stone.Pos).transform.position;
         MenuDlg.Instance.DoBonus(classId, pos,quality);
@@ -1101,10 +1100,10 @@ public class SweeperMgr
         {
             // The reward scales with an absolute level index of (ChapterID - 1) * 20 + Level;
             // chapter 2, level 3 gives PREFECTCOVERCOINBASE * 23.
-            int num = (Utils.PREFECTCOVERCOINBASE * ((Instance.ChapterID - 1)*20 + Instance.Level));
-            Dbase dbase = Utils.GetBonusCoin(num);
+            int coins = (Utils.PREFECTCOVERCOINBASE * ((Instance.ChapterID - 1)*20 + Instance.Level));
+            Dbase dbase = Utils.GetBonusCoin(coins);
             BonusMgr.Instance.DoBonus(Player.Curr, dbase);
-            DropLifeBehaviour.Create(num.ToString(), MenuDlg.Instance.CoinText.transform.position, 2f, DropTextType.MONEY, true, false);
+            DropLifeBehaviour.Create(coins.ToString(), MenuDlg.Instance.CoinText.transform.position, 2f, DropTextType.MONEY, true, false);
         }
     }
 
