@@ -15,13 +15,13 @@ public class ExitBehaviour : StoneBehaviour
     {
         if (State == StoneState.UNCOVER)
         {
-            Map.SetFindPathScore(Pos, 90);
+            Map.SetFindPathScore(Pos, Utils.UNCOVER_FIND_PATH_SCORE);
         }
         else
         {
             // A covered or opened exit gets a huge weight so routes avoid passing through it
             // unless it is the goal.
-            Map.SetFindPathScore(Pos, 81000);
+            Map.SetFindPathScore(Pos, Utils.OBSTACLE_FIND_PATH_SCORE);
         }
     }
 
@@ -37,7 +37,7 @@ public class ExitBehaviour : StoneBehaviour
         else if (State == StoneState.COVERED)
         {
             // 扫雷行动策略, 如果是被覆盖, 
-            int count = PlayerMgr.Instance.GetItemCount("10006");
+            int count = PlayerMgr.Instance.GetItemCount(Utils.KEY_CLASS_ID);
             // Without a key the warning appears, yet the click still goes on as a normal tile
             // action.
             if (count <= 0)
@@ -49,7 +49,7 @@ public class ExitBehaviour : StoneBehaviour
             else
             {
                 // 进入这里则说明有钥匙, 则移除钥匙一个消失方块，并翻开出口
-                PlayerMgr.Instance.UseItemByClassId("10006", 1);
+                PlayerMgr.Instance.UseItemByClassId(Utils.KEY_CLASS_ID, 1);
 
                 // With a key, COVERED goes to DESTORY here, opening the exit; the extra refresh
                 // repeats the one ChangeState already does.
@@ -93,7 +93,7 @@ public class ExitBehaviour : StoneBehaviour
         {
             // The particle plays only when the tile is not covered by the Cover flag and is past
             // UNCOVER.
-            CombatMagic.PlayOnce("StoneParticle", transform.position, false);
+            CombatMagic.PlayOnce(Utils.STONEBREAKMAGIC, transform.position, false);
         }
 
         // 备注, 有个顺序问题, 在揭开界面的期间不可以改变图片

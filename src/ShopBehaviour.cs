@@ -15,9 +15,9 @@ public class ShopBehaviour : StoneBehaviour {
 	/// </summary>
 	public override void SetFindPathScore() {
 		if (this.State == StoneState.UNCOVER) {
-			Map.SetFindPathScore (Pos, 90);
+			Map.SetFindPathScore (Pos, Utils.UNCOVER_FIND_PATH_SCORE);
 		} else {
-			Map.SetFindPathScore(Pos, 81000);
+			Map.SetFindPathScore(Pos, Utils.OBSTACLE_FIND_PATH_SCORE);
 		}
 	}
 
@@ -63,7 +63,7 @@ public class ShopBehaviour : StoneBehaviour {
 	{
 		// The reveal particles play only when the tile is not still under Cover.
 		if (State != StoneState.UNCOVER && Cover == false) {
-			CombatMagic.PlayOnce("StoneParticle", transform.position);
+			CombatMagic.PlayOnce(Utils.STONEBREAKMAGIC, transform.position);
 		}
 		switch (State) {
 		case StoneState.UNCOVER :

@@ -151,7 +151,7 @@ public abstract class StoneBehaviour : MonoBehaviour
 		// 清空方块的ShowStone
 		CleanShowTip();
 		// 设置为废弃的方块
-		Map.SetFindPathScore(Pos, 3);
+		Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE);
 		// The tile's path score is set to 3, the same value a destroyed wall gets, before the
 		// stone is unregistered.
 		Map.UnregisterStone(Pos);
@@ -197,7 +197,7 @@ public abstract class StoneBehaviour : MonoBehaviour
 		}
 		
 		GameObject aroundTipPre  = Resources.Load("maps/blocks/aroundtip") as GameObject;
-		GameObject showTipGo = Instantiate(aroundTipPre) as GameObject;
+		GameObject showTipGo = Instantiate(aroundTipPre);
 		showTipGo.transform.SetParent(transform);
 		showTipGo.transform.position = PosUtils.GetButtomPos(Pos);
 		
@@ -233,7 +233,7 @@ public abstract class StoneBehaviour : MonoBehaviour
 			if (isIsolate == false)
 			{
 				// 之前检测状态的方法是放在这里的: UNCOVER 状态出现周围数字提示
-				CombatMagic.PlayOnce("StoneParticle", transform.position);
+				CombatMagic.PlayOnce(Utils.STONEBREAKMAGIC, transform.position);
 			}
         }
 		
@@ -304,7 +304,7 @@ public abstract class StoneBehaviour : MonoBehaviour
 			SpriteRenderer spriteRenderer = SignGo.AddComponent<SpriteRenderer>();
 			ItweenUtils.SetParent(SignGo, gameObject);
 			SignGo.transform.position = PosUtils.GetTopPos(Pos);
-			spriteRenderer.sprite = SpriteAtlasMgr.Instance.GetSprite ("SignTip");
+			spriteRenderer.sprite = SpriteAtlasMgr.Instance.GetSprite (Utils.SIGNTIPPATH);
 		}
 		
 		isSign = !isSign;
@@ -470,19 +470,19 @@ public class WallBehaviour : StoneBehaviour
     {
 		if (SubType == WallType.FRAME)
         {
-            Map.SetFindPathScore(Pos, 0);
+            Map.SetFindPathScore(Pos, Utils.UNREACHED_FIND_PATH_SCORE);
         }
         else if (State == StoneState.DESTORY)
         {
-            Map.SetFindPathScore(Pos, 3);
+            Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE);
         }
         else if (SubType == WallType.STONE || SubType == WallType.DOOR)
         {
-            Map.SetFindPathScore(Pos, 2700);
+            Map.SetFindPathScore(Pos, Utils.DOOR_FIND_PATH_SCORE);
         }
         else
         {
-            Map.SetFindPathScore(Pos, 81000);
+            Map.SetFindPathScore(Pos, Utils.OBSTACLE_FIND_PATH_SCORE);
         }
 	}
 
