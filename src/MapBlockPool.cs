@@ -34,8 +34,7 @@ class MapBlockPool : ObjectPool<string>
     {
         // Returns the prefab asset itself, not an instance. The base pool instantiates copies from
         // it.
-        GameObject ob = Resources.Load("maps/" + poolName) as GameObject;
-        return ob;
+        return Resources.Load("maps/" + poolName) as GameObject;
     }
 
     protected override void DestroyFunc(GameObject ob)
