@@ -9,8 +9,7 @@ using Mars.Core;
 using DG.Tweening;
 
 /// <summary>
-/// Combat effect ids are kept as strings, and each one is meant to be matched against another id
-/// string. Two effect names share the same value here, so an id lookup cannot tell those two apart.
+/// Combat effect ids are kept as strings, and each one is meant to be matched against another id string.
 /// </summary>
 public static class Utils {
     #region 战斗专用
@@ -366,7 +365,7 @@ public static class Utils {
             string reverseP = BuildingRPN(s);//获取逆波兰式;
             string sub = string.Empty;
             Stack opeStack = new Stack();
-            double rightStack, leftStack = 0;
+            double rightOperand, leftOperand = 0;
             char p = ' ';
             StringBuilder number = new StringBuilder();
             for (int i = 0; i < reverseP.Length; i++)
@@ -397,7 +396,7 @@ public static class Utils {
                     {
                         // The right operand is popped first because it was pushed last. This keeps
                         // - and / in the right order, so "8-3" gives 5 and not -5.
-                        rightStack = Convert.ToDouble(opeStack.Pop());  //出栈两个数字进行运算  优先压出右边的数，否则-和/运算会出错。
+                        rightOperand = Convert.ToDouble(opeStack.Pop());  //出栈两个数字进行运算  优先压出右边的数，否则-和/运算会出错。
                     }
                     else
                     {
@@ -408,52 +407,52 @@ public static class Utils {
                     }
                     if (opeStack.Count > 0)
                     {
-                        leftStack = Convert.ToDouble(opeStack.Pop());
+                        leftOperand = Convert.ToDouble(opeStack.Pop());
                     }
                     else
                     {
                         // When an operator has only one operand, evaluation stops and that operand
                         // becomes the result.
-                        opeStack.Push(rightStack);
+                        opeStack.Push(rightOperand);
                         break;
                     }
                     switch (p)
                     {
                         case '+':
-                            opeStack.Push(leftStack + rightStack);
+                            opeStack.Push(leftOperand + rightOperand);
                             break;
                         case '-':
-                            opeStack.Push(leftStack - rightStack);
+                            opeStack.Push(leftOperand - rightOperand);
                             break;
                         case '*':
-                            if (rightStack == 0)
+                            if (rightOperand == 0)
                             {
                                 opeStack.Push(0.0);
                             }
                             else
                             {
-                                opeStack.Push(leftStack * rightStack);
+                                opeStack.Push(leftOperand * rightOperand);
                             }
                             break;
                         case '/':
                             // Dividing by zero returns the left operand unchanged instead of
                             // infinity.
-                            if (rightStack == 0)
+                            if (rightOperand == 0)
                             {
-                                opeStack.Push(leftStack / 1);   //遇到错误继续运行
+                                opeStack.Push(leftOperand / 1);   //遇到错误继续运行
                             }
                             else
                             {
-                                opeStack.Push(leftStack / rightStack);
+                                opeStack.Push(leftOperand / rightOperand);
                             }
                             break;
                         case '%':
-                            opeStack.Push(leftStack % rightStack);
+                            opeStack.Push(leftOperand % rightOperand);
                             break;
                         case '^':
-                            if (leftStack > 0)
+                            if (leftOperand > 0)
                             {
-                                opeStack.Push(Math.Pow(leftStack, rightStack));
+                                opeStack.Push(Math.Pow(leftOperand, rightOperand));
                             }
                             break;
                     }
@@ -662,20 +661,17 @@ public static class Utils {
 
     public static Dbase GetBonusCoin(int count)
     {
-        Dbase attach = new Dbase("type", "money", "num", count);
-        return attach;
+        return new Dbase("type", "money", "num", count);
     }
 
     public static Dbase GetBonusExp(int count)
     {
-        Dbase attach = new Dbase("type", "exp", "num", count);
-        return attach;
+        return new Dbase("type", "exp", "num", count);
     }
 
     public static Dbase GetBonusByKey(string key, int amount = 1)
     {
-        Dbase attach = new Dbase("classId",key,"num",amount, "type", "item");
-        return attach;
+        return new Dbase("classId",key,"num",amount, "type", "item");
     }
 
     public static Dbase GetMonsterKey()
@@ -788,7 +784,7 @@ public static class Utils {
         string equipClassID = EquipmentMgr.Instance.GetClassIdByLevelType(1,EquipType.ARMS);
         Dbase equipementInfo =  EquipmentMgr.Instance.GetcEquipmentInfo(equipClassID);
         Dbase result = EquipmentMgr.Instance.CopyEuipment(equipementInfo);
-        result.Add("quality",0);
+        result.Add("quality",COMMONQUALITY);
         result.Add("mastery",1);
         result.Add("baseAttributes","attack/24");
         result.Add("extreAttributes",string.Empty);
