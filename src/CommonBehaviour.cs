@@ -20,7 +20,7 @@ public class CommonBehaviour : StoneBehaviour
         // routes prefer open ground.
         switch (State)
         {
-            case StoneState.DESTORY: Map.SetFindPathScore(Pos, 3); break;
+            case StoneState.DESTORY: Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE); break;
             case StoneState.COVERED: Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE); break;
             case StoneState.UNCOVER: Map.SetFindPathScore(Pos, Utils.UNCOVER_FIND_PATH_SCORE); break;
         }

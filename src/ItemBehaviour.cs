@@ -37,7 +37,7 @@ public class ItemBehaviour : StoneBehaviour
         switch (State)
         {
             case StoneState.DESTORY:
-                Map.SetFindPathScore(Pos, 3); break;
+                Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE); break;
             case StoneState.COVERED:
                 {
                     // Covered life and mana tiles cost 15 rather than 3, so the route finder
@@ -49,12 +49,12 @@ public class ItemBehaviour : StoneBehaviour
                     }
                     else
                     {
-                        Map.SetFindPathScore(Pos, 3);
+                        Map.SetFindPathScore(Pos, Utils.COVER_FIND_PATH_SCORE);
                         break;
                     }
                 }
             case StoneState.UNCOVER:
-                Map.SetFindPathScore(Pos, 90); break;
+                Map.SetFindPathScore(Pos, Utils.UNCOVER_FIND_PATH_SCORE); break;
         }
     }
 

@@ -280,13 +280,13 @@ public class MonsterBehaviour : StoneBehaviour {
 	public override void SetFindPathScore() {
 		switch (State) {
 		case StoneState.DESTORY:
-			Map.SetFindPathScore (Pos, 3);
+			Map.SetFindPathScore (Pos, Utils.COVER_FIND_PATH_SCORE);
 			break;
 		case StoneState.UNCOVER:
-			Map.SetFindPathScore (Pos, 90);
+			Map.SetFindPathScore (Pos, Utils.UNCOVER_FIND_PATH_SCORE);
 			break;
 		case StoneState.COVERED:
-			Map.SetFindPathScore (Pos, 81000);
+			Map.SetFindPathScore (Pos, Utils.OBSTACLE_FIND_PATH_SCORE);
 			break;
 		}
 	}
@@ -476,7 +476,7 @@ public class MonsterBehaviour : StoneBehaviour {
                     SetSpriteImage(null);
                     // Zeroes the tile collider so taps reach the monster's own collider.
                     _collider.size = Vector2.zero;
-                    CombatMagic.PlayOnce("StoneParticle", transform.position);
+                    CombatMagic.PlayOnce(Utils.STONEBREAKMAGIC, transform.position);
                     ChangeMonsterAnimator(BoneActionType.Stand);
                     // Stops any earlier roar loop so only one runs at a time.
                     StopRoar();
