@@ -217,8 +217,8 @@ public class MapInfoMgr
         levelInfo.IsMonsterInExit = false;
         levelInfo.HasShop = levelInfo.Level % Utils.NEXTSHOP == 0;
         levelInfo.HasFileSave = levelInfo.Level % Utils.NEXTSAVE == 0;
-        // Next(5, 6 + floorInGroup) yields 5 through 5 + floorInGroup; for level 7, floorInGroup is 2 and the count falls in
-        // 5..7. GenerateWallStones lowers it if fewer free tiles remain.
+        // Next(5, 6 + floorInGroup) yields 5 through 5 + floorInGroup; for level 7, floorInGroup is 2
+        // and the count falls in 5..7. GenerateWallStones lowers it if fewer free tiles remain.
         levelInfo.TotolWallNum = levelInfo.Rand.Next(5, 6 + floorInGroup) ;
         // Order matters: function stones claim tiles first, common stones then fill every
         // remaining empty interior tile, and monster attributes are assigned last, once all
